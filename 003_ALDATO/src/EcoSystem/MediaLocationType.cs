@@ -1,0 +1,14 @@
+using System;
+
+namespace ALDATO.EcoSystem
+{
+    /// <summary>
+    /// Where a media item is kept.
+    /// </summary>
+    public enum MediaLocationType
+    {
+        LocalMediaFile
+      , iCloud
+      , Memory
+    }
+}

@@ -1,0 +1,135 @@
+#region
+
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Windows.Controls;
+using System.Windows.Data;
+using System.Windows.Input;
+using ALDATO.Data;
+using Ash_Lang2.Interop;
+
+#endregion
+
+namespace MTBGUI.UserControls.MediaItemProposalListItemControl.Converters
+{
+    public class WebLinksToControlConverter : IValueConverter
+    {
+        #region IValueConverter Members
+
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            // The value must be a non-null sequence of IWebLink; anything else throws at this cast
+            // or in the loop.
+            var webLinks = (IEnumerable<IWebLink>) value;
+
+            var buttons = new StackPanel();
+            buttons.Orientation = Orientation.Horizontal;
+            // A throwaway instance of the proposal control serves only as the place to look up the
+            // templates and the button style.
+            var properties = new MediaItemProposalListItemControl();
+
+            foreach (IWebLink webLink in webLinks)
+            {
+                var theTemplate = new XamlImage.XamlImage();
+
+                switch (webLink.Source)
+                {
+                    case InfoSource.AMAZON_COM:
+                        theTemplate.Template = (ControlTemplate) properties.FindResource("InfoSourceAmazon");
+                        break;
+                    case InfoSource.GOOGLE_COM:
+                        theTemplate.Template = (ControlTemplate) properties.FindResource("InfoSourceGoogle");
+                        break;
+                    case InfoSource.BING_COM:
+                        theTemplate.Template = (ControlTemplate) properties.FindResource("InfoSourceBing");
+                        break;
+                    case InfoSource.ITUNES_COM:
+                        theTemplate.Template = (ControlTemplate) properties.FindResource("InfoSourceiTunes");
+                        break;
+                    case InfoSource.DISCOGS_COM:
+                        theTemplate.Template = (ControlTemplate) properties.FindResource("InfoSourceDiscogs");
+                        break;
+                    case InfoSource.LASTFM:
+                        theTemplate.Template = (ControlTemplate) properties.FindResource("InfoSourceLastFm");
+                        break;
+                    case InfoSource.Local:
+                        theTemplate.Template = (ControlTemplate) properties.FindResource("InfoSourceLocalFile");
+                        break;
+                    case InfoSource.MusicbrainzCoverart:
+                        theTemplate.Template = (ControlTemplate) properties.FindResource("InfoSourceMusicBrainz");
+                        break;
+                    case InfoSource.CoverArtArchive:
+                        theTemplate.Template = (ControlTemplate) properties.FindResource("InfoSourceCoverArtArchive");
+                        break;
+                }
+
+                // Sources without a case above get no template and so no button.
+                if (theTemplate.Template != null)
+                {
+                    var infoSource = theTemplate;
+                    Button button = new Button {
+                        IsEnabled = false,
+                                      Style = (System.Windows.Style) properties.FindResource("InfoSourceButtonStyle"),
+                                      Tag = webLink, Content = infoSource
+                    };
+                    // Buttons start disabled; only links allowing navigation become clickable and
+                    // get a tooltip.
+                    if (webLink.NavigationAllowed)
+                    {
+                        button.Cursor = Cursors.Hand;
+                        button.IsEnabled = true;
+                        // Build the ToolTip here
+                        var toolTipStackPanel = new StackPanel();
+                        // The tooltip repeats the same source template, enlarged to 200 wide.
+                        var toolTipImage = new XamlImage.XamlImage
+                        {
+                            Template = infoSource.Template, Width = 200
+                        };
+                        var toolTipTextBlock = new TextBlock() {
+                            Text =
+                                Lang.@_(
+                                    "MP3CF.MediaItemProposalListItemControl.OpenWebsite",
+                                    "Click to open website of this cover")
+                        };
+                        toolTipStackPanel.Children.Add(toolTipImage);
+                        toolTipStackPanel.Children.Add(toolTipTextBlock);
+                        button.ToolTip = toolTipStackPanel;
+                        button.Click += (sender, args) =>
+                        {
+                            // The link is read back from Tag and rechecked at click time, so an
+                            // empty Url does nothing.
+                            var wl = (IWebLink) ((Button) sender).Tag;
+                            if (wl.NavigationAllowed && wl.Url != string.Empty)
+                            {
+                                // Other sources are opened by the shell's default handler for the
+                                // URL, normally the browser.
+                                if (wl.Source == InfoSource.Local)
+                                {
+                                    // Local links hold a file path; explorer's /select opens its
+                                    // folder with the file highlighted, and the quotes keep paths
+                                    // with spaces intact.
+                                    var expArg = String.Format("/select, \"{0}\"", wl.Url);
+                                    Process.Start("explorer.exe", expArg);
+                                }
+                                else
+                                    Process.Start(wl.Url);
+                            }
+                        };
+                    }
+                    buttons.Children.Add(button);
+                }
+            }
+
+            return buttons;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter,
+            System.Globalization.CultureInfo culture)
+        {
+            return null;
+        }
+
+        #endregion
+    }
+}

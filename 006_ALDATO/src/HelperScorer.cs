@@ -1,0 +1,5 @@
+using ToolBox;
+
+namespace ALDATO
+{
+}
