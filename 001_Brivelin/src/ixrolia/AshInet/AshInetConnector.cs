@@ -64,6 +64,7 @@ namespace ixrolia.AshInet
         , Save_Cover_To_File          =  44
         , Sort_ByFileName             =  45
         , Delete_All_Tag_Information  =  46
+        , MTBMatchFoundAccepted       =  47
     };
     /// <summary>
     /// Numeric copy of AinetResult. GetAshInetResult casts between the two, so the values must stay
@@ -125,6 +126,7 @@ namespace ixrolia.AshInet
     {
         TrialVersion
         ,FullVersion
+        ,Lite
     };
 
     /// <summary>
