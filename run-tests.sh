@@ -10,5 +10,12 @@ if ! command -v mono >/dev/null || [ ! -e /usr/lib/libgdiplus.so ] && [ ! -e /us
 fi
 export MONO_IOMAP=all
 
+# Native stand-in for ash_inet2.dll (stubs/ash_inet2); Mono finds libash_inet2.so on LD_LIBRARY_PATH.
+command -v gcc >/dev/null || { apt-get update -qq; DEBIAN_FRONTEND=noninteractive apt-get install -y -qq gcc >/dev/null; }
+NATIVE_DIR="$PWD/build/native"
+mkdir -p "$NATIVE_DIR"
+gcc -shared -fPIC -O2 -o "$NATIVE_DIR/libash_inet2.so" stubs/ash_inet2/ash_inet2.c
+export LD_LIBRARY_PATH="$NATIVE_DIR${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
+
 dotnet build MTB.slnx -c Release -nologo -v q
 dotnet test tests/MTB.Tests.csproj -c Release --no-build -nologo -v q --logger "console;verbosity=normal"
