@@ -42,23 +42,24 @@ namespace ToolBox
             bool inProcess;
             do
             {
+                cancellationToken.ThrowIfCancellationRequested();
+                // The check and the taking of the slot share one lock, so two callers cannot both
+                // pass the check for the last free slot.
                 lock (typeof(ConnectionLimiter))
                 {
                     inProcess = _currentConnections >= _concurrentConnections;
+                    if (!inProcess)
+                    {
+                        _currentConnections++;
+                    }
                 }
 
                 if (inProcess)
                 {
                     Thread.Sleep(50);
                 }
-                cancellationToken.ThrowIfCancellationRequested();
             }
             while (inProcess);
-
-            lock (typeof(ConnectionLimiter))
-            {
-                _currentConnections++;
-            }
         }
 
         /// <summary>

@@ -15,6 +15,7 @@ namespace ToolBox
     /// <para>mB             Megabytes</para>
     /// <para>gB             Gigabytes</para>
     /// <para>B              Bytes</para>
+    /// <para>fs             Scaled to the largest fitting unit</para>
     /// <para>##.## kB       Formatted (kB) value with unit. </para>
     /// <para>##.## mB       Formatted (mB) value with unit. </para>
     /// <para>##.## gB       Formatted (gB) value with unit. </para>
@@ -51,6 +52,7 @@ namespace ToolBox
               !format.StartsWith("kB", StringComparison.OrdinalIgnoreCase) &&
               !format.StartsWith("mB", StringComparison.OrdinalIgnoreCase) &&
               !format.StartsWith("gB", StringComparison.OrdinalIgnoreCase) &&
+              !format.StartsWith("fs", StringComparison.OrdinalIgnoreCase) &&
               !format.StartsWith("B", StringComparison.OrdinalIgnoreCase)))
             {
                 return DefaultFormat(format, arg, formatProvider);
@@ -73,21 +75,24 @@ namespace ToolBox
 
                 
                 string defaultUnit;
-                switch (format.Substring(0, 2).ToUpper())
+                // "B" is the only one-character prefix.
+                string prefix = format.StartsWith("B", StringComparison.OrdinalIgnoreCase) ? "B" : format.Substring(0, 2).ToUpper();
+                switch (prefix)
                 {
-                    case "kB":
+                    case "KB":
                         size /= kibibyte;
                         defaultUnit = "kB";
                         break;
-                    case "mB":
+                    case "MB":
                         size /= mebibyte;
                         defaultUnit = "mB";
                         break;
-                    case "gB":
+                    case "GB":
                         size /= gibibyte;
                         defaultUnit = "gB";
                         break;
                     case "B":
+                    case "FS":
                         if (size > gibibyte) {
                             size /= gibibyte;
                             defaultUnit = "gB";
@@ -111,9 +116,9 @@ namespace ToolBox
                         break;
                 }
                 
-                // Whatever follows the two-character prefix is used as a numeric format for the
-                // scaled size. An empty remainder defaults to "##.## ".
-                string formatUnit = format.Substring(2);
+                // Whatever follows the prefix is used as a numeric format for the scaled size. An
+                // empty remainder defaults to "##.## ".
+                string formatUnit = format.Substring(prefix.Length);
                 if (string.IsNullOrEmpty(formatUnit)) formatUnit = "##.## ";
 
                 return string.Format("{0:" + formatUnit + "} {1}", size, defaultUnit);

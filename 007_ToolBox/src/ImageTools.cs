@@ -34,8 +34,8 @@ namespace ToolBox
                 using (var ms = new MemoryStream(data))
                 using (var reader = new BinaryReader(ms))
                 {
-                    // The two opening bytes are read as one 16-bit value in the reader's byte
-                    // order, so the pair FF D8 compares as 0xD8FF.
+                    // The two opening bytes are read as one little-endian 16-bit value, so the pair
+                    // FF D8 compares as 0xD8FF. The segment fields below are big-endian.
                     ushort type = ByteUtils.ReadLittleEndianUInt16(reader);
                     if (type != 0xD8FF)
                     {
@@ -51,15 +51,15 @@ namespace ToolBox
                         // Seeking to pos + len skips the whole segment, however much the case
                         // below consumed.
                         long pos = ms.Position;
-                        ushort len = ByteUtils.ReadLittleEndianUInt16(reader);
+                        ushort len = ByteUtils.ReadBigEndianUInt16(reader);
 
                         switch (marker)
                         {
                             case 0xC0:
                                 reader.ReadByte();
                                 // Height comes before width in this segment.
-                                height = ByteUtils.ReadLittleEndianInt16(reader);
-                                width = ByteUtils.ReadLittleEndianInt16(reader);
+                                height = ByteUtils.ReadBigEndianUInt16(reader);
+                                width = ByteUtils.ReadBigEndianUInt16(reader);
                                 // Stop early only when the density is already known; otherwise
                                 // keep scanning for it.
                                 if (dpiX > 0)
@@ -77,10 +77,10 @@ namespace ToolBox
                                     break;
                                 }
 
-                                ByteUtils.ReadLittleEndianUInt16(reader); // version
+                                ByteUtils.ReadBigEndianUInt16(reader); // version
                                 byte units = reader.ReadByte();
-                                dpiX = ByteUtils.ReadLittleEndianUInt16(reader);
-                                dpiY = ByteUtils.ReadLittleEndianUInt16(reader);
+                                dpiX = ByteUtils.ReadBigEndianUInt16(reader);
+                                dpiY = ByteUtils.ReadBigEndianUInt16(reader);
                                 // Units 0 gives no usable density, so the method returns false.
                                 // Units 1 is kept as is. Units 2 is per centimetre, e.g. 118 ×
                                 // 2.54 = 299.72, rounded to 300.
