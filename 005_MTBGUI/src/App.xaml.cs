@@ -9,7 +9,6 @@ using System.Xml.Serialization;
 using ToolBox;
 using ToolBox.Enums;
 using System.Threading.Tasks;
-using PelmerelControlGallery;
 using Logging;
 using Microsoft.Win32;
 using ToolBox.WPF;
@@ -65,23 +64,23 @@ namespace MTBGUI
             string langID = GetCurrentLanguageID();
 
             var initResult = ixrolia.AshInet.AshInetConnector.Initialize(AppDomain.CurrentDomain.BaseDirectory, string.Format("{0}.{1}.{2}", version.Major, version.Minor, version.Build), langID);
-            // Only INIT_OK runs base.OnStartup, the language and the theme. Every other result
+            // Only Ok runs base.OnStartup, the language and the theme. Every other result
             // skips them, yet the licence key is still set afterwards.
             switch (initResult)
             {
-                case ixrolia.AshInet.AshInetResult.SERVER_CALL_SHUTDOWN:
+                case ixrolia.AshInet.AshInetResult.CloseApp:
                     {
                         Current.Shutdown();
                         break;
                     }
-                case ixrolia.AshInet.AshInetResult.SERVER_CALL_RESTART:
+                case ixrolia.AshInet.AshInetResult.RestartApplication:
                     {
                         System.Windows.Forms.Application.Restart();
                         break;
                     }
-                case ixrolia.AshInet.AshInetResult.INIT_OK:
+                case ixrolia.AshInet.AshInetResult.Ok:
                     {
-                        ixrolia.AshInet.AshInetConnector.StartFeature(ixrolia.AshInet.AshInetMTBFeature.ALL_FEATURES);
+                        ixrolia.AshInet.AshInetConnector.StartFeature(ixrolia.AshInet.AshInetMTBFeature.Program_Start);
 
                         base.OnStartup(e);
                         initAshLang(langID);
@@ -198,7 +197,7 @@ namespace MTBGUI
         protected override void OnExit(ExitEventArgs e)
         {
             ProcessWorker.DisposeInstance();
-            ixrolia.AshInet.AshInetConnector.EndFeature(ixrolia.AshInet.AshInetMTBFeature.ALL_FEATURES);
+            ixrolia.AshInet.AshInetConnector.EndFeature(ixrolia.AshInet.AshInetMTBFeature.Program_Start);
             ixrolia.AshInet.AshInetConnector.Dispose();
             base.OnExit(e);
 

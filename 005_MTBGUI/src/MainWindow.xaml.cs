@@ -158,7 +158,7 @@ namespace MTBGUI
                         // Full version gets a contact-support dialog. A trial with no registration
                         // key gets the trial-limit dialog. A trial with a key gets the
                         // no-more-credits dialog.
-                        if (AshInetConnector.VersionType() == AshInetVersionType.Full)
+                        if (AshInetConnector.VersionType() == AshInetVersionType.FullVersion)
                         {
                             this.ShowCreditsLimitedByServerAccountFullVersionDialog();
                             return;                            
@@ -184,13 +184,13 @@ namespace MTBGUI
                             return;
                         }
                         else
-                            if (args.MsgIdent == "LicenseExpiresSoon" && AshInetConnector.VersionType() == AshInetVersionType.Full)
+                            if (args.MsgIdent == "LicenseExpiresSoon" && AshInetConnector.VersionType() == AshInetVersionType.FullVersion)
                             {
                                 this.ShowLicenseExpiresSoonDialog(args);
                                 return;
                             }
                             else
-                                if (args.MsgIdent == "LicenseExpiresSoon" && AshInetConnector.VersionType() != AshInetVersionType.Full)
+                                if (args.MsgIdent == "LicenseExpiresSoon" && AshInetConnector.VersionType() != AshInetVersionType.FullVersion)
                                 {
                                     return;
                                 }
@@ -203,7 +203,7 @@ namespace MTBGUI
                 // smiley dialog, and all other versions drop the message.
                 if (args.MsgIdent == "KeyNew" || args.MsgIdent == "KeyRenewed")
                 {
-                    if (AshInetConnector.VersionType() == AshInetVersionType.Full)
+                    if (AshInetConnector.VersionType() == AshInetVersionType.FullVersion)
                     {
                         this.ShowKeyNewOrRenewedDialog(args);
                         return;
@@ -212,7 +212,7 @@ namespace MTBGUI
 
                 if (args.MsgIdent == "KeyNew" || args.MsgIdent == "KeyRenewed")
                 {
-                    if (AshInetConnector.VersionType() != AshInetVersionType.Full)
+                    if (AshInetConnector.VersionType() != AshInetVersionType.FullVersion)
                     {
                         return;
                     }
@@ -624,7 +624,7 @@ namespace MTBGUI
             {
                 switch (menuItem.ID)
                 {
-                    case AshInetMenuID.Separator:
+                    case AshInetMenuID.Seperator:
                         {
                             var separator = new Separator();
                             contextMenu.Items.Add(separator);
@@ -650,10 +650,10 @@ namespace MTBGUI
                                     // ProgramReload shuts the application down. ControlUpdateUI
                                     // restarts the process through the Windows Forms
                                     // Application.Restart.
-                                    case AshInetResult.ProgramReload:
+                                    case AshInetResult.CloseApp:
                                         Application.Current.Shutdown();
                                         break;
-                                    case AshInetResult.ControlUpdateUI:
+                                    case AshInetResult.RestartApplication:
                                         System.Windows.Forms.Application.Restart();
                                         break;
                                 }
@@ -662,7 +662,7 @@ namespace MTBGUI
                                 // reloaded, so the trial state in the view model reflects the new
                                 // key without a restart.
                                 if (menuItem.ID.ToString().Equals("InetBuy", StringComparison.InvariantCultureIgnoreCase)
-                                    || (menuItem.ID.ToString().Equals("InetBuyStage", StringComparison.InvariantCultureIgnoreCase) && result == AshInetResult.Executed))
+                                    || (menuItem.ID.ToString().Equals("InetBuyStage", StringComparison.InvariantCultureIgnoreCase) && result == AshInetResult.Ok))
                                 {
                                     LicenseManager.RegKey = AshInetConnector.GetRegistrationKey();
 #pragma warning disable 1744
@@ -747,7 +747,7 @@ namespace MTBGUI
         {
             // The clipboard image is passed to the details panel as raw bytes.
             this.DetailsPanel.UsePictureFromBytes(ClipboardTools.PictureFromClipboard().ToArray());
-            AshInetConnector.LogFeature(AshInetMTBFeature.FeatureUsePictureFromClipboard);
+            AshInetConnector.LogFeature(AshInetMTBFeature.Use_Cover_FromClipboard);
         }
 
 
@@ -797,7 +797,7 @@ namespace MTBGUI
         {
             this.ClearSpecificItems(MediaItemFilesListBox.SelectedItems.Cast<IMediaItem>().ToList());
 
-            AshInetConnector.LogFeature(AshInetMTBFeature.FeatureDeleteSelectedMediaItems);
+            AshInetConnector.LogFeature(AshInetMTBFeature.ClearList_Selected);
         }
 
         private bool IsShuttingDown { get; set; }
@@ -820,35 +820,35 @@ namespace MTBGUI
 
                     if (rb.Tag.ToString() == "None")
                     {
-                        AshInetConnector.LogFeature(AshInetMTBFeature.FeatureUserInputsSortNone);
+                        AshInetConnector.LogFeature(AshInetMTBFeature.Sort_ByNothing);
                     }
                     if (rb.Tag.ToString() == "FileName")
                     {
-                        AshInetConnector.LogFeature(AshInetMTBFeature.FeatureUserInputsSortFilename);
+                        AshInetConnector.LogFeature(AshInetMTBFeature.Sort_ByFileName);
                     }
                     if (rb.Tag.ToString() == "_PictureCurrent.HasPicture")
                     {
-                        AshInetConnector.LogFeature(AshInetMTBFeature.FeatureUserInputsSortCover);
+                        AshInetConnector.LogFeature(AshInetMTBFeature.Sort_ByPictureAvailable);
                     }
                     if (rb.Tag.ToString() == "_TagCurrent.Title")
                     {
-                        AshInetConnector.LogFeature(AshInetMTBFeature.FeatureUserInputsSortTitle);
+                        AshInetConnector.LogFeature(AshInetMTBFeature.Sort_ByTitle);
                     }
                     if (rb.Tag.ToString() == "_TagCurrent.Artist")
                     {
-                        AshInetConnector.LogFeature(AshInetMTBFeature.FeatureUserInputsSortArtist);
+                        AshInetConnector.LogFeature(AshInetMTBFeature.Sort_ByArtist);
                     }
                     if (rb.Tag.ToString() == "_TagCurrent.Album")
                     {
-                        AshInetConnector.LogFeature(AshInetMTBFeature.FeatureUserInputsSortAlbum);
+                        AshInetConnector.LogFeature(AshInetMTBFeature.Sort_ByAlbum);
                     }
                     if (rb.Tag.ToString() == "_TagCurrent.Year")
                     {
-                        AshInetConnector.LogFeature(AshInetMTBFeature.FeatureUserInputsSortYear);
+                        AshInetConnector.LogFeature(AshInetMTBFeature.Sort_ByYear);
                     }
                     if (rb.Tag.ToString() == "_TagCurrent.Genre")
                     {
-                        AshInetConnector.LogFeature(AshInetMTBFeature.FeatureUserInputsSortGenre);
+                        AshInetConnector.LogFeature(AshInetMTBFeature.Sort_ByGenre);
                     }
                 }
             }
@@ -880,7 +880,7 @@ namespace MTBGUI
             if (messageBoxPanel.ShowDialog())
             {
                 this.DownloadMediaItemProposals(addedMediaItems);
-                AshInetConnector.LogFeature(AshInetMTBFeature.FeatureSearchProposalsForSelectedSongs);
+                AshInetConnector.LogFeature(AshInetMTBFeature.DownloadProposals_Selected);
             }
         }
 
@@ -903,7 +903,7 @@ namespace MTBGUI
                 this.MainWindowVM.CurrentSelectedMediaItem = null;
                 this.ScrollToSelectedItem(this.MediaItemFilesListBox);
                 this.ScrollToSelectedItem(this.ProposalsListBox);
-                AshInetConnector.LogFeature(AshInetMTBFeature.FeatureDeleteAllCoverItems);
+                AshInetConnector.LogFeature(AshInetMTBFeature.ClearList_All);
             }
         }
 
@@ -914,7 +914,7 @@ namespace MTBGUI
                 var withCoverMediaItems = this.MainWindowVM.MediaItems.Where(mediaItem => mediaItem._PictureOriginal != null && mediaItem._PictureOriginal.HasPicture).ToList();
                 this.ClearSpecificItems(withCoverMediaItems);
 
-                AshInetConnector.LogFeature(AshInetMTBFeature.FeatureDeleteAllCoverItemsWithCover);
+                AshInetConnector.LogFeature(AshInetMTBFeature.ClearList_WithCover);
             }
         }
 
@@ -943,7 +943,7 @@ namespace MTBGUI
             int creditsForInfo; // 0 = full version, nodownload if balanced
             if (this.MainWindowVM.LicManager.CreditsForInfo != null) creditsForInfo = this.MainWindowVM.LicManager.CreditsForInfo.Value;
             else creditsForInfo = 0;
-            if (AshInetConnector.VersionType() != AshInetVersionType.Full && creditsForInfo > 0)
+            if (AshInetConnector.VersionType() != AshInetVersionType.FullVersion && creditsForInfo > 0)
             {
                 this.ShowTrialModeMessageBox();
             }
@@ -984,14 +984,14 @@ namespace MTBGUI
         {
             this.DownloadMediaItemProposals(this.MediaItemFilesListBox.SelectedItems.OfType<IMediaItem>().ToList());
 
-            AshInetConnector.LogFeature(AshInetMTBFeature.FeatureSearchProposalsForSelectedSongs);
+            AshInetConnector.LogFeature(AshInetMTBFeature.DownloadProposals_Selected);
         }
 
         private void DownloadMediaProposalsButtonClick(object sender, RoutedEventArgs e)
         {
             this.DownloadMediaItemProposals(System.Windows.Data.CollectionViewSource.GetDefaultView(this.MainWindowVM.MediaItems).Cast<IMediaItem>().ToList());
 
-            AshInetConnector.LogFeature(AshInetMTBFeature.FeatureSearchAllMissingCovers);
+            AshInetConnector.LogFeature(AshInetMTBFeature.DownloadProposals_All);
         }
 
 
@@ -1007,7 +1007,7 @@ namespace MTBGUI
                 this.MediaItemFilesListBox.SelectedIndex++;
                 this.SimpleMediaPlayer.PlayOrPause();
             }
-            AshInetConnector.LogFeature(AshInetMTBFeature.FeatureUserMediaPlayerNext);
+            AshInetConnector.LogFeature(AshInetMTBFeature.PreviewPlayer_Next);
         }
 
         private void SimpleMediaPlayerControl_OnPrevious()
@@ -1019,7 +1019,7 @@ namespace MTBGUI
                 this.MediaItemFilesListBox.SelectedIndex--;
                 this.SimpleMediaPlayer.PlayOrPause();
             }
-            AshInetConnector.LogFeature(AshInetMTBFeature.FeatureUserMediaPlayerPrevious);
+            AshInetConnector.LogFeature(AshInetMTBFeature.PreviewPlayer_Previous);
         }
 
         private void MediaItemFilesListBox_MouseDoubleClick(object sender, MouseButtonEventArgs e)
@@ -1028,7 +1028,7 @@ namespace MTBGUI
             {
                 this.SimpleMediaPlayer.Stop();
                 this.SimpleMediaPlayer.PlayOrPause();
-                AshInetConnector.LogFeature(AshInetMTBFeature.FeatureUserMediaPlayerDoubleClickSelectionChange);
+                AshInetConnector.LogFeature(AshInetMTBFeature.PreviewPlayer_Play);
             }
         }
 
@@ -1104,7 +1104,7 @@ namespace MTBGUI
                 // path is quoted so spaces survive.
                 string filePath = String.Format("/select, \"{0}\"", mediaItem.MediaFile.FilePath);
                 System.Diagnostics.Process.Start("explorer.exe", filePath);
-                AshInetConnector.LogFeature(AshInetMTBFeature.FeatureDisplayFromSongInExplorer);
+                AshInetConnector.LogFeature(AshInetMTBFeature.Open_MediaItemFilePath);
             }
         }
 
@@ -1351,7 +1351,7 @@ namespace MTBGUI
         {
             var hintsPanel = new HintsPanel(this, e.MediaItem);
             hintsPanel.ShowDialog();
-            AshInetConnector.LogFeature(AshInetMTBFeature.FeatureDisplayWarningAboutSong);
+            AshInetConnector.LogFeature(AshInetMTBFeature.Open_MediaItemErrors);
         }
 
         public static string AddingItemsText
@@ -1392,7 +1392,7 @@ namespace MTBGUI
             var settingsPanel = new SettingsPanel(this);
             settingsPanel.ShowDialog();
 
-            AshInetConnector.LogFeature(AshInetMTBFeature.FeatureSettingsDialog);
+            AshInetConnector.LogFeature(AshInetMTBFeature.Open_Settings);
         }
 
         private void DeleteMTBTagInfoClick(object sender, RoutedEventArgs e)
@@ -1728,8 +1728,8 @@ namespace MTBGUI
             // result reloads the registration key.
             if (AshInetConnector.OpenWebTargetInBrowser("buynow", "x-regkey=" + LicenseManager.RegKey + "&x-pos=button_buynow_main"))
             {
-                var result = AshInetConnector.Execute(new WindowInteropHelper(this).Handle, AshInetMenuID.Buy);
-                if (result == AshInetResult.Executed)
+                var result = AshInetConnector.Execute(new WindowInteropHelper(this).Handle, AshInetMenuID.InetBuy);
+                if (result == AshInetResult.Ok)
                 {
                     LicenseManager.RegKey = AshInetConnector.GetRegistrationKey();
 #pragma warning disable 1744
@@ -1781,7 +1781,7 @@ namespace MTBGUI
             if (mediaItemsWithoutCover.Any())
             {
                 this.DownloadMediaItemProposals(mediaItemsWithoutCover);
-                AshInetConnector.LogFeature(AshInetMTBFeature.FeatureSearchProposalsForAllWithoutCover);
+                AshInetConnector.LogFeature(AshInetMTBFeature.DownloadProposals_WithoutCover);
             }
             else
             {

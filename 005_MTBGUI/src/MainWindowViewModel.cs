@@ -352,7 +352,7 @@ namespace MTBGUI
 
             foreach (var item in itemsToAdd)
             {
-                AshInetConnector.LogFeature(AshInetMTBFeature.FileAddedToList);
+                AshInetConnector.LogFeature(AshInetMTBFeature.MediaItem_Added);
             }
 
             // Only items whose exact type is MediaItemFile are written; the GetType comparison
@@ -579,7 +579,7 @@ namespace MTBGUI
         }
         #endregion adding files
 
-        public void DownloadMediaItemProposals(IEnumerable<IMediaItem> mediaItems, Action<IMediaItem> itemDone)
+        public void DownloadMediaItemProposals(IEnumerable<IMediaItem> mediaItems, Action<IMediaItem> itemDone = null)
         {
             int MaxFilesPerRun = LicenseManager.MaxCoverPerRun;
             
@@ -673,7 +673,7 @@ namespace MTBGUI
                 result = this.AddMediaFileFromFileNames(resolvedFileList, TooMuchMediaItemsToAdd, progress);
             }
             // Logged on every call, even when nothing was dropped.
-            AshInetConnector.LogFeature(AshInetMTBFeature.FileListDragDrop);
+            AshInetConnector.LogFeature(AshInetMTBFeature.AddFiles_FromDragAndDrop);
             return result;
         }
     }

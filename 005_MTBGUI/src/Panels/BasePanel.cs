@@ -154,7 +154,7 @@ namespace MTBGUI.Panels
         /// Runs the worker on the thread pool while a nested frame keeps the UI alive. It always
         /// closes with true, whatever the outcome.
         /// </summary>
-        public void ShowWorkAndWait(Action<WaitDialogInfo> worker, object state, CancellationToken cancellationToken)
+        public void ShowWorkAndWait(Action<WaitDialogInfo> worker, object state = null, CancellationToken cancellationToken = default(CancellationToken))
         {
             Show();
 

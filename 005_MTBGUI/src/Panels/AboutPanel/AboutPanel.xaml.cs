@@ -97,7 +97,7 @@ namespace MTBGUI.Panels.AboutPanel
         public bool ShowLicenseValidText
         {
             // The expiry date row is shown only for the Full version type.
-            get { return AshInetConnector.VersionType() == AshInetVersionType.Full; }
+            get { return AshInetConnector.VersionType() == AshInetVersionType.FullVersion; }
         }
 
         public string ValidUntil

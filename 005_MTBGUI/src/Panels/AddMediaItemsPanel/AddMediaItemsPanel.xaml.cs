@@ -13,7 +13,6 @@ namespace MTBGUI.Panels.AddMediaItemsPanel
     using System.Windows.Controls;
     using Ash_Lang2.Interop;
     using ALDATO.EcoSystem;
-    using MTB.Tagging;
     using MTBGUI.Panels.MessageBoxPanel;
     using MTBGUI.Panels.WaitPanel;
     using Microsoft.Win32;
@@ -21,12 +20,8 @@ namespace MTBGUI.Panels.AddMediaItemsPanel
     using ALDATO.Data;
     using Logging;
     using ToolBox;
-    using AshInet;
-    using LangRes;
     using ToolBox.WPF.Extensions;
     using System.Threading.Tasks;
-    using MTBInterfaces;
-    using AshInetMTB;
 
     /// <summary>
     /// Interaction logic for AddMediaItemsPanel.xaml
@@ -117,7 +112,7 @@ namespace MTBGUI.Panels.AddMediaItemsPanel
         {
             if (this._mainWindowViewModel != null)
             {
-                AshInetConnector.LogFeature(AshInetMTBFeature.AddFromMyMusicButton);
+                AshInetConnector.LogFeature(AshInetMTBFeature.AddFiles_FromMyMusic);
 
                 IEnumerable<IMediaItem> mediaItems =
                     WaitPanel.ShowWorkAndWait(MainWindow.AddingItemsText,
@@ -152,7 +147,7 @@ namespace MTBGUI.Panels.AddMediaItemsPanel
 
             if (result == true)
             {
-                AshInetConnector.LogFeature(AshInetMTBFeature.AddFromFolderButton);
+                AshInetConnector.LogFeature(AshInetMTBFeature.AddFiles_FromFolder);
 
                 // LastPath is updated before the scan, so it is kept even if adding fails. It is
                 // only written to disk when Settings.Save runs.
@@ -195,7 +190,7 @@ namespace MTBGUI.Panels.AddMediaItemsPanel
 
                     // The feature is logged only after the iTunes dialog has been confirmed and
                     // the items shown.
-                    AshInetConnector.LogFeature(AshInetMTBFeature.AddFromITunesButton);
+                    AshInetConnector.LogFeature(AshInetMTBFeature.AddFiles_FromITunes);
                 }
             }
             catch (Exception exception)
@@ -276,7 +271,7 @@ namespace MTBGUI.Panels.AddMediaItemsPanel
 
             if (result == true)
             {
-                AddFromFilenames(openFileDialog.FileNames, AshInetMTBFeature.AddFromFileButton);
+                AddFromFilenames(openFileDialog.FileNames, AshInetMTBFeature.AddFiles_FromFiles);
 
                 // FileName is the first selected file. Only its folder is remembered for the next
                 // dialog.
@@ -341,7 +336,7 @@ namespace MTBGUI.Panels.AddMediaItemsPanel
 
                 // This still runs when the saved list is empty. The panel then closes with nothing
                 // added.
-                AddFromFilenames(filenames, AshInetMTBFeature.ContinueWithBigListButton);
+                AddFromFilenames(filenames, AshInetMTBFeature.AddFiles_FromBigList);
             }
         }
 

@@ -6,7 +6,7 @@ using System.Windows.Data;
 using ALDATO.EcoSystem;
 using System.Collections.ObjectModel;
 using System.Windows.Media;
-using AshInetMTB;
+using ixrolia.AshInet;
 
 namespace MTBGUI.Panels.BusyPanel
 {
@@ -107,7 +107,7 @@ namespace MTBGUI.Panels.BusyPanel
             
             this._mainWindowViewModel.CancelCurrentJob();
 
-            AshInetConnector.LogFeature(AshInetMTBFeature.CancelButtonInBusyPanel);
+            AshInetConnector.LogFeature(AshInetMTBFeature.Cancel_ProposalDownload);
         }
 
         private void ProgressSourceUpdated(object sender, DataTransferEventArgs e)

@@ -90,17 +90,17 @@ namespace MTBGUI.Panels.SaveMediaProposalsPanel
                 mediaItems = from item in _allMediaItems
                     where item._PictureOriginal != null && (!item._PictureOriginal.HasPicture == true)
                     select item;
-                AshInetConnector.LogFeature(AshInetMTBFeature.SetProposalForOneOfMany);
+                AshInetConnector.LogFeature(AshInetMTBFeature.UseBestProposals_AllWithoutCover);
             }
             else if (OptimizeAllRadioButton.IsChecked != null && OptimizeAllRadioButton.IsChecked == true)
             {
                 mediaItems = _allMediaItems;
-                AshInetConnector.LogFeature(AshInetMTBFeature.SetProposalForAllMediaItems);
+                AshInetConnector.LogFeature(AshInetMTBFeature.UseBestProposals_All);
             }
             else if (OptimizeSelectedRadioButton.IsChecked != null && OptimizeSelectedRadioButton.IsChecked == true)
             {
                 mediaItems = _selectedMediaItems;
-                AshInetConnector.LogFeature(AshInetMTBFeature.SetProposalForAllSelectedMediaItems);
+                AshInetConnector.LogFeature(AshInetMTBFeature.UseBestProposals_Selected);
             }
 
             // To exclude later selection changes

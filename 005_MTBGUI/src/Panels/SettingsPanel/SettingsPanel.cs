@@ -220,7 +220,7 @@ namespace MTBGUI.Panels.SettingsPanel
                 msgBox.ShowDialog();
 
 
-                AshInetConnector.LogFeature(AshInetMTBFeature.ClearCache);
+                AshInetConnector.LogFeature(AshInetMTBFeature.Delete_Cache);
             }
         }
 

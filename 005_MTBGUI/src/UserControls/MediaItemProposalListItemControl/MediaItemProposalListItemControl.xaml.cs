@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using ALDATO.Data;
-using MTB.Logic;
 using ixrolia.AshInet;
 
 namespace MTBGUI.UserControls.MediaItemProposalListItemControl
@@ -261,7 +260,7 @@ namespace MTBGUI.UserControls.MediaItemProposalListItemControl
                 UseNothing(ResultProposal);
                 ResultProposal._PictureProposal.UsePicture = true;
                 OnUseCoverImageClicked(new MediaItemProposalListItemControlEventArgs() {Result = ResultProposal});
-                AshInetConnector.LogFeature(AshInetMTBFeature.MTBUseFanartClick);
+                AshInetConnector.LogFeature(AshInetMTBFeature.Use_Cover_FromProposal);
             }
         }
 
@@ -278,7 +277,7 @@ namespace MTBGUI.UserControls.MediaItemProposalListItemControl
                 ResultProposal._TagProposal.UseTitle = true;
                 ResultProposal.Owner._TagCurrent.Title = ResultProposal._TagProposal.Title;
                 OnUseTitleClicked(new MediaItemProposalListItemControlEventArgs() {Result = ResultProposal});
-                AshInetConnector.LogFeature(AshInetMTBFeature.MTBProposeTagUseTitle);
+                AshInetConnector.LogFeature(AshInetMTBFeature.Use_Title_FromProposal);
             }
         }
 
@@ -290,7 +289,7 @@ namespace MTBGUI.UserControls.MediaItemProposalListItemControl
                 ResultProposal._TagProposal.UseArtist = true;
                 ResultProposal.Owner._TagCurrent.Artist = ResultProposal._TagProposal.Artist;
                 OnUseArtistClicked(new MediaItemProposalListItemControlEventArgs() {Result = ResultProposal});
-                AshInetConnector.LogFeature(AshInetMTBFeature.MTBProposeTagUseArtist);
+                AshInetConnector.LogFeature(AshInetMTBFeature.Use_Artist_FromProposal);
             }
         }
 
@@ -308,7 +307,7 @@ namespace MTBGUI.UserControls.MediaItemProposalListItemControl
                 ResultProposal.Owner._TagCurrent.Album = ResultProposal._TagProposal.Album;
                 ResultProposal.Owner._TagCurrent.Year = ResultProposal._TagProposal.Year;
                 OnUseAlbumYearClicked(new MediaItemProposalListItemControlEventArgs() {Result = ResultProposal});
-                AshInetConnector.LogFeature(AshInetMTBFeature.MTBProposeTagUseAlbum);
+                AshInetConnector.LogFeature(AshInetMTBFeature.Use_AlbumYear_FromProposal);
             }
         }
 
@@ -327,7 +326,7 @@ namespace MTBGUI.UserControls.MediaItemProposalListItemControl
                 ResultProposal._TagProposal.UseTrackNum = true;
                 ResultProposal.Owner._TagCurrent.TrackNum = ResultProposal._TagProposal.TrackNum;
                 OnUseTrackNumClicked(new MediaItemProposalListItemControlEventArgs() {Result = ResultProposal});
-                AshInetConnector.LogFeature(AshInetMTBFeature.MTBProposeTagUseTrackNumber);
+                AshInetConnector.LogFeature(AshInetMTBFeature.Use_TrackNum_FromProposal);
             }
         }
 
@@ -339,7 +338,7 @@ namespace MTBGUI.UserControls.MediaItemProposalListItemControl
                 ResultProposal._TagProposal.UseTrackCount = true;
                 ResultProposal.Owner._TagCurrent.TrackCount = ResultProposal._TagProposal.TrackCount;
                 OnUseTrackCountClicked(new MediaItemProposalListItemControlEventArgs() {Result = ResultProposal});
-                AshInetConnector.LogFeature(AshInetMTBFeature.MTBProposeTagUseTrackCount);
+                AshInetConnector.LogFeature(AshInetMTBFeature.Use_TrackCount_FromProposal);
             }
         }
 
@@ -381,7 +380,7 @@ namespace MTBGUI.UserControls.MediaItemProposalListItemControl
                     // The encoder follows the extension of the name the user finally chose, so
                     // renaming to another extension changes the saved format.
                     ImageWorker.ImageWorker.SaveImageAs(ResultProposal._PictureProposal.PictureData, ImageWorker.ImageWorker.ImageEncoderFormatFromFileName(sfd.FileName), sfd.FileName);
-                    AshInetConnector.LogFeature(AshInetMTBFeature.MTBExportFanart);
+                    AshInetConnector.LogFeature(AshInetMTBFeature.Save_Cover_To_File);
                 }
             }
         }

@@ -50,7 +50,7 @@ namespace MTBGUI.Panels.AddMediaItemsPanel.AddItunesItemsPanel
 		/// <summary>
 		/// addedItems stays null unless an import assigned AddedItems before the dialog closed.
 		/// </summary>
-		public bool ShowDialog( ref IEnumerable<IMediaItem> addedItems )
+		public bool ShowDialog( out IEnumerable<IMediaItem> addedItems )
 		{
 			bool dialogResult = ShowDialog();
 			addedItems = AddedItems;

@@ -1,0 +1,9 @@
+namespace MTBGUI.UserControls.SimpleMediaPlayerControl
+{
+	public enum SimpleMediaPlayerState
+	{
+		Stopped,
+		Playing,
+		Paused
+	}
+}
