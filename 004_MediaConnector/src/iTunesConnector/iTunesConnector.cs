@@ -30,7 +30,8 @@ namespace MediaConnector.iTunesConnector
 
         ~iTunesConnector()
         {
-            if (myITunes != null)
+            // Only a COM wrapper has references to release; a managed iTunesLib throws here.
+            if (myITunes != null && Marshal.IsComObject(myITunes))
             {
                 // ReleaseComObject returns the remaining reference count, so looping until zero
                 // drops every runtime callable wrapper reference held for the iTunes object.

@@ -83,7 +83,7 @@ namespace MediaConnector.iTunesConnector
             tagProposal.TrackCount = (uint?)(track is not null ? Convert.ToUInt32(track.TrackCount) : 0);
             tagProposal.TrackNum = (uint?)(track is not null ? Convert.ToUInt32(track.TrackNumber) : 0);
             tagProposal.Year = (uint?)(track is not null ? Convert.ToUInt32(track.Year) : 0);
-            tagProposal.Source = InfoSource.MediaHandler;
+            tagProposal.Source = InfoSource.OriginalFile;
         }
 
         public bool Use

@@ -74,7 +74,7 @@ namespace MediaConnector.iTunesConnector
             tagProposal.TrackCount = (uint?)(iTunesTrack is not null ? iTunesTrack.TrackCount : 0);
             tagProposal.TrackNum = (uint?)(iTunesTrack is not null ? iTunesTrack.TrackNumber : 0);
             tagProposal.Year = (uint?)(iTunesTrack is not null ? iTunesTrack.Year : 0);
-            tagProposal.Source = InfoSource.MediaHandler;
+            tagProposal.Source = InfoSource.OriginalFile;
         }
 
 
@@ -115,9 +115,9 @@ namespace MediaConnector.iTunesConnector
                             PictureProposal? newPicture = (PictureProposal?)_PictureOriginal;
                             if (newPicture == null)
                             {
-                                newPicture = new PictureWriteable() { Source = InfoSource.MediaHandler };
+                                newPicture = new PictureWriteable() { Source = InfoSource.OriginalFile };
                                 newPicture.AddDataIntf(tagOriginal);
-                                newPicture.AddDataIntf(new WebLink(InfoSource.MediaHandler, string.Empty, false, false));
+                                newPicture.AddDataIntf(new WebLink(InfoSource.OriginalFile, string.Empty, false, false));
                                 this.AddDataIntf(newPicture);
                             }
 
@@ -166,13 +166,13 @@ namespace MediaConnector.iTunesConnector
 
         private void PictureToProposal(string? pictureFilePath, PictureProposal? pic, int? maxSize)
         {
-            pic!.Type = PictureType.FrontAlbumCover;
+            pic!.Type = PictureType.CoverFront;
 
             var pictureData = System.IO.File.ReadAllBytes(pictureFilePath!);
             if (maxSize != null)
                 pictureData = ImageWorker.ImageWorker.Resize(pictureData, (int)maxSize);
             pic.PictureData = pictureData;
-            pic.Source = InfoSource.MediaHandler;
+            pic.Source = InfoSource.OriginalFile;
         }
 
         bool tagExists = false;
@@ -258,9 +258,9 @@ namespace MediaConnector.iTunesConnector
                     IDataIntfBase? originalPicture = _PictureOriginal as PictureProposal;
                     if (originalPicture == null)
                     {
-                        originalPicture = new PictureWriteable() { Source = InfoSource.MediaHandler };
+                        originalPicture = new PictureWriteable() { Source = InfoSource.OriginalFile };
                         originalPicture.AddDataIntf(_TagOriginal);
-                        originalPicture.AddDataIntf(new WebLink(InfoSource.MediaHandler, string.Empty, false, false));
+                        originalPicture.AddDataIntf(new WebLink(InfoSource.OriginalFile, string.Empty, false, false));
                         this.AddDataIntf(originalPicture);
                     }
 
@@ -273,8 +273,8 @@ namespace MediaConnector.iTunesConnector
                     OnPropertyChanged("_PictureProposal");
                     OnPropertyChanged("_PictureCurrent");
                 }
-                // The item is marked Released only after tags and artwork have been written.
-                State = ProcessState.Released;
+                // The item is marked Saved only after tags and artwork have been written.
+                State = ProcessState.Saved;
             }
         }
 
@@ -289,7 +289,7 @@ namespace MediaConnector.iTunesConnector
                 var source = (IPictureProposal)SourceProposal;
                 ((PictureProposal?)targetProposal)!.PictureData = source.PictureData;
                 ((PictureProposal?)targetProposal)!.Type = source.Type;
-                ((PictureProposal?)targetProposal)!.Source = InfoSource.MediaHandler;
+                ((PictureProposal?)targetProposal)!.Source = InfoSource.OriginalFile;
             }
         }
 
@@ -306,7 +306,7 @@ namespace MediaConnector.iTunesConnector
             }
         }
 
-        MediaLocationType _locationType = MediaLocationType.LocalComputer;
+        MediaLocationType _locationType = MediaLocationType.LocalMediaFile;
         public override MediaLocationType LocationType
         {
             get
