@@ -187,7 +187,7 @@ namespace MTBGUI
                     NotifyPropertyChanged("CurrentSelectedMediaItem");
                     NotifyPropertyChanged("CurrentSelectedMediaItems");
                     break;
-                case ProcessState.Processed:
+                case ProcessState.DoneAndProposalsFound:
                     NotifyPropertyChanged("CurrentSelectedMediaItem");
                     NotifyPropertyChanged("CurrentSelectedMediaItems");
                     break;

@@ -20,7 +20,6 @@ namespace MTBGUI.Panels.AddMediaItemsPanel
     using ALDATO.Data;
     using Logging;
     using ToolBox;
-    using ToolBox.WPF.Extensions;
     using System.Threading.Tasks;
 
     /// <summary>

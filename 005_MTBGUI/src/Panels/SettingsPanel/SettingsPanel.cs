@@ -15,7 +15,7 @@ using Logging;
 using Microsoft.Win32;
 using ALDATO.EcoSystem;
 using ALDATO.Licensing;
-using MTB.Properties;
+using ALDATO.Properties;
 using MTBGUI.Panels.MessageBoxPanel;
 using MTBGUI.Properties;
 using System.Media;

@@ -178,7 +178,7 @@ namespace MTBGUI.UserControls.MediaItemListItemControl
                         {
                             // A dropped file becomes a front cover marked as embedded, with no
                             // URL, and flagged for use before it is handed to SaveProposals.
-                            var pictureProposalNew = new PictureProposal(PictureType.Front, ms.ToArray(), InfoSource.EmbeddedInFile, string.Empty)
+                            var pictureProposalNew = new PictureProposal(PictureType.CoverFront, ms.ToArray(), InfoSource.UserData, string.Empty)
                             {
                                 UsePicture = true
                             };

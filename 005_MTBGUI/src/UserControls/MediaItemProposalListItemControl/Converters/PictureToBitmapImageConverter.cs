@@ -4,6 +4,7 @@ using System.IO;
 using System.Windows.Data;
 using System.Windows.Media.Imaging;
 using ALDATO.Data;
+using ImageWorker;
 
 namespace MTBGUI.UserControls.MediaItemProposalListItemControl.Converters
 {

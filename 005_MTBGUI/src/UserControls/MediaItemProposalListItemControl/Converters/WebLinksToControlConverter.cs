@@ -35,28 +35,28 @@ namespace MTBGUI.UserControls.MediaItemProposalListItemControl.Converters
 
                 switch (webLink.Source)
                 {
-                    case InfoSource.AMAZON_COM:
+                    case InfoSource.Amazon:
                         theTemplate.Template = (ControlTemplate) properties.FindResource("InfoSourceAmazon");
                         break;
-                    case InfoSource.GOOGLE_COM:
+                    case InfoSource.GoogleSearch:
                         theTemplate.Template = (ControlTemplate) properties.FindResource("InfoSourceGoogle");
                         break;
-                    case InfoSource.BING_COM:
+                    case InfoSource.BingSearch:
                         theTemplate.Template = (ControlTemplate) properties.FindResource("InfoSourceBing");
                         break;
-                    case InfoSource.ITUNES_COM:
+                    case InfoSource.iTunesSearch:
                         theTemplate.Template = (ControlTemplate) properties.FindResource("InfoSourceiTunes");
                         break;
-                    case InfoSource.DISCOGS_COM:
+                    case InfoSource.Discogs:
                         theTemplate.Template = (ControlTemplate) properties.FindResource("InfoSourceDiscogs");
                         break;
-                    case InfoSource.LASTFM:
+                    case InfoSource.Lastfm:
                         theTemplate.Template = (ControlTemplate) properties.FindResource("InfoSourceLastFm");
                         break;
-                    case InfoSource.Local:
+                    case InfoSource.OriginalFile:
                         theTemplate.Template = (ControlTemplate) properties.FindResource("InfoSourceLocalFile");
                         break;
-                    case InfoSource.MusicbrainzCoverart:
+                    case InfoSource.MusicBrainz:
                         theTemplate.Template = (ControlTemplate) properties.FindResource("InfoSourceMusicBrainz");
                         break;
                     case InfoSource.CoverArtArchive:
@@ -104,7 +104,7 @@ namespace MTBGUI.UserControls.MediaItemProposalListItemControl.Converters
                             {
                                 // Other sources are opened by the shell's default handler for the
                                 // URL, normally the browser.
-                                if (wl.Source == InfoSource.Local)
+                                if (wl.Source == InfoSource.OriginalFile)
                                 {
                                     // Local links hold a file path; explorer's /select opens its
                                     // folder with the file highlighted, and the quotes keep paths
