@@ -16,5 +16,11 @@ namespace ALDATO.Data
         , BingSearch
         , iTunesSearch
         , CoverArtArchive
+        , UserData
+        , Ixrolia
+        , Spotify
+        , Bandcamp
+        , Deezer
+        , Web
     }
 }

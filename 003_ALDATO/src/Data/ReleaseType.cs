@@ -18,5 +18,8 @@ namespace ALDATO.Data
         , Live
         , Remix
         , Other 
+        , Broadcast
+        , Demo
+        , UserMix
     }
 }

@@ -10,5 +10,6 @@ namespace ALDATO.EcoSystem
         LocalMediaFile
       , iCloud
       , Memory
+      , FilesystemAlbum
     }
 }

@@ -57,6 +57,42 @@ namespace ALDATO.EcoSystem
 
         public IList<IMediaItem> AlbumTracks { get; private set; }
 
+        /// <summary>
+        /// The album has no media of its own; its tracks read theirs.
+        /// </summary>
+        public override void ReadMediaInfos()
+        {
+        }
+
+        public override void SaveProposals(IEnumerable<IDataIntfBase> proposals)
+        {
+            foreach (var track in AlbumTracks)
+                track.SaveProposals(proposals);
+            State = ProcessState.Saved;
+        }
+
+        public override IDictionary<string, byte[]> LoadPrivateDatas(IEnumerable<string> idents, object tagLibFile = null)
+        {
+            return idents.ToDictionary(ident => ident, ident => (byte[])null);
+        }
+
+        public override bool SavePrivateDatas(IEnumerable<KeyValuePair<string, byte[]>> frameDatas, object tagLibFile = null)
+        {
+            return false;
+        }
+
+        public override void DeletePicture()
+        {
+            foreach (var track in AlbumTracks)
+                track.DeletePicture();
+        }
+
+        public override void DeleteAllTagInformation()
+        {
+            foreach (var track in AlbumTracks)
+                track.DeleteAllTagInformation();
+        }
+
         public class TagInfo : IEquatable<TagInfo>
         {
             public string Artist;
@@ -102,8 +138,8 @@ namespace ALDATO.EcoSystem
             var tagInfos = AlbumTracks
                 .SelectMany(mi => mi.GetDataIntfs<ITagProposal>(), (mi, d) => new { mediaItem = mi, proposal = d })
                 .Where(x => (x.proposal.Source == InfoSource.MusicBrainz
-                || x.proposal.Source == InfoSource.DisCogs
-                || x.proposal.Source == InfoSource.LastFm)
+                || x.proposal.Source == InfoSource.Discogs
+                || x.proposal.Source == InfoSource.Lastfm)
                 && (x.proposal.Type == ReleaseType.Album
                 || x.proposal.Type == ReleaseType.Compilation
                 || x.proposal.Type == ReleaseType.UserMix))
@@ -152,7 +188,7 @@ namespace ALDATO.EcoSystem
 
                 // Up to five MusicBrainz release ids and two Last.fm ids, most frequent first.
                 var numIds = AddAlbumUids(proposals, WellKnownUIDs.MB_Release, 5, InfoSource.MusicBrainz);
-                var numLastFmIds = AddAlbumUids(proposals, WellKnownUIDs.LastfmId, 2, InfoSource.LastFm);
+                var numLastFmIds = AddAlbumUids(proposals, WellKnownUIDs.LastfmId, 2, InfoSource.Lastfm);
 
                 // Create a new proposal by ourselfes
                 if (numIds + numLastFmIds < 1)
@@ -207,7 +243,7 @@ namespace ALDATO.EcoSystem
 
             foreach (var mediaItem in AlbumTracks)
             {
-                mediaItem.State = ProcessState.Done;
+                mediaItem.State = ProcessState.DoneAndProposalsFound;
 
                 // Take the set track information from the best result
                 var albumName = (string) null;

@@ -1,5 +1,4 @@
 using System.Collections.Concurrent;
-using ALDATO.Interfaces;
 
 namespace ALDATO.EcoSystem
 {

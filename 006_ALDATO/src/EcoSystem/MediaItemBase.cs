@@ -51,7 +51,7 @@ namespace ALDATO.EcoSystem
             {
                 return (
                     from dataIntf in GetDataIntfs<ITagProposal>()
-                    where dataIntf.Source == InfoSource.File
+                    where dataIntf.Source == InfoSource.OriginalFile
                     select dataIntf
                     ).FirstOrDefault();
             }
@@ -70,7 +70,7 @@ namespace ALDATO.EcoSystem
             {
                 return (
                     from dataIntf in GetDataIntfs<IPictureWriteable>()
-                    where dataIntf.Source == InfoSource.File
+                    where dataIntf.Source == InfoSource.OriginalFile
                     select dataIntf
                     ).FirstOrDefault();
             }
@@ -191,11 +191,11 @@ namespace ALDATO.EcoSystem
         {
             if (GetDataIntfs<IResult>().Any())
             {
-                State = ProcessState.Done;
+                State = ProcessState.DoneAndProposalsFound;
             }
             else
             {
-                State = ProcessState.DoneNothingFound;
+                State = ProcessState.DoneAndNothingFound;
             }
         }
 
@@ -224,8 +224,8 @@ namespace ALDATO.EcoSystem
                 // Without deleteOriginal, tag and picture proposals read from the file and the
                 // item itself survive; everything else, such as results and errors, is removed.
                 keepList.AddRange(GetDataIntfs(e =>
-                    (e is ITagProposal && ((ITagProposal)e).Source == InfoSource.File)
-                    || (e is IPictureProposal && ((IPictureProposal)e).Source == InfoSource.File)
+                    (e is ITagProposal && ((ITagProposal)e).Source == InfoSource.OriginalFile)
+                    || (e is IPictureProposal && ((IPictureProposal)e).Source == InfoSource.OriginalFile)
                     || e == (object)this));
 
             }
@@ -312,8 +312,8 @@ namespace ALDATO.EcoSystem
                 // result first; a result without a picture proposal must carry a tag proposal.
                 return GetDataIntfs<IResult>()
                     .Where(dataIntf => dataIntf._PictureProposal != null
-                        ? dataIntf._PictureProposal.Source != InfoSource.File
-                        : dataIntf._TagProposal.Source != InfoSource.File)
+                        ? dataIntf._PictureProposal.Source != InfoSource.OriginalFile
+                        : dataIntf._TagProposal.Source != InfoSource.OriginalFile)
                     .OrderByDescending(dataIntf => dataIntf, ResultComparer.Default);
             }
         }

@@ -57,7 +57,7 @@ namespace ALDATO.EcoSystem {
             // Substring match against the list, so partial extensions such as ".mp" or ".m" also
             // pass; a file without an extension is rejected.
             return !String.IsNullOrWhiteSpace(ext) &&
- ".mp4, .mkv, .avi, .flv, .wmv, .mpg, .mpeg, .mpe, .m2v, .divx".IndexOf(ext, StringComparison.InvariantCultureIgnoreCase) >= 0;
+ ".mp3, .m4a".IndexOf(ext, StringComparison.InvariantCultureIgnoreCase) >= 0;
         }
     }
 }

@@ -57,6 +57,9 @@ namespace ALDATO.Worker
             sq.Add(ReleaseType.Remix, 0.5);
             sq.Add(ReleaseType.Live, 0.5);
             sq.Add(ReleaseType.Other, 0.1);
+            sq.Add(ReleaseType.Soundtrack, 0.2);
+            sq.Add(ReleaseType.Spokenword, 0.1);
+            sq.Add(ReleaseType.UserMix, 0.2);
             // Every ReleaseType needs an entry so the Type criterion has a value for each release
             // type.
             if (Enum.GetValues(typeof(ReleaseType)).Length != sq.Count)
@@ -71,18 +74,24 @@ namespace ALDATO.Worker
             sr.Add("us", 0.1);
             sr.Add("XW", 0.5);
 
-            // File carries 0.0 here. File images are also forced to zero after scoring.
-            ss.Add(InfoSource.CoverArtArchiveRelease, 0.2);
-            ss.Add(InfoSource.File, 0.0);
+            // OriginalFile carries 0.0 here. File images are also forced to zero after scoring.
+            ss.Add(InfoSource.CoverArtArchive, 0.2);
+            ss.Add(InfoSource.OriginalFile, 0.0);
             ss.Add(InfoSource.Discogs, 0.9);
             ss.Add(InfoSource.MusicBrainz, 0.8);
-            ss.Add(InfoSource.LastFM, 0.8);
+            ss.Add(InfoSource.Lastfm, 0.8);
             ss.Add(InfoSource.Ixrolia, 0.9);
-            ss.Add(InfoSource.iTunes, 0.7);
+            ss.Add(InfoSource.iTunesSearch, 0.7);
             ss.Add(InfoSource.Spotify, 0.4);
             ss.Add(InfoSource.Bandcamp, 0.3);
             ss.Add(InfoSource.Deezer, 0.8);
             ss.Add(InfoSource.Web, 0.9);
+            ss.Add(InfoSource.Unknown, 0.0);
+            ss.Add(InfoSource.AcoustID, 0.0);
+            ss.Add(InfoSource.Amazon, 0.9);
+            ss.Add(InfoSource.GoogleSearch, 0.9);
+            ss.Add(InfoSource.BingSearch, 0.9);
+            ss.Add(InfoSource.UserData, 0.0);
             // Same completeness check as above, for InfoSource.
             if (Enum.GetValues(typeof(InfoSource)).Length != ss.Count)
                 throw new Exception("Not all possible values in enum InfoSource are inserted in constructor of score calculator!");
@@ -212,7 +221,7 @@ namespace ALDATO.Worker
             //
             // special -> set to 0, when image-source is tagdata
             //
-            scores.OfType<IScoreResult>().Where(e => (e.ImageSource as InfoSource?) == InfoSource.File && e.ImageSource != null).ForEach(e => e.ScoreValue = 0.0);
+            scores.OfType<IScoreResult>().Where(e => (e.ImageSource as InfoSource?) == InfoSource.OriginalFile && e.ImageSource != null).ForEach(e => e.ScoreValue = 0.0);
 
             // Only album items get this factor, applied after the zeroing step. For example, a
             // Deezer image scoring 0.8 drops to 0.56.
@@ -222,7 +231,7 @@ namespace ALDATO.Worker
                 scores.OfType<IScoreResult>().Where(e => e.ImageSource == InfoSource.Spotify || e.ImageSource == InfoSource.Bandcamp || e.ImageSource == InfoSource.Deezer).ForEach(e => e.ScoreValue = e.ScoreValue * 0.7);
             }
 
-            return ProceedingResult.AllProcessed;
+            return ProceedingResult.Success;
         }
 
         /// <summary>

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using Logging;
 using ALDATO.Data;
 using ALDATO.EcoSystem;
-using MTB.Properties;
+using ALDATO.Properties;
 using Ixrolia.REST.Http;
 using ToolBox;
 using ToolBox.Drawing;
@@ -190,7 +190,7 @@ namespace ALDATO.Worker
                                         return;
                                     }
 
-                                    var pictureProposal = new PictureProposal(PictureType.FrontCover, imageData,
+                                    var pictureProposal = new PictureProposal(PictureType.CoverFront, imageData,
                                                                               infoSource, webImageInfo.Url);
                                     pictureProposal.DebugOut = string.Format("{0}: score {1}, tag {2}, image {3}",
                                                                              typeof(T).Name, webImageInfo.ScoreValue,

@@ -1,0 +1,21 @@
+using System;
+
+// ReSharper disable CheckNamespace
+namespace ALDATO.Annotations
+// ReSharper restore CheckNamespace
+{
+    /// <summary>
+    /// Marks a method that raises PropertyChanged for the property named by its parameter.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute
+    {
+        public NotifyPropertyChangedInvocatorAttribute() { }
+        public NotifyPropertyChangedInvocatorAttribute(string parameterName)
+        {
+            ParameterName = parameterName;
+        }
+
+        public string ParameterName { get; private set; }
+    }
+}
