@@ -4,15 +4,14 @@ using ALDATO.Data;
 using ALDATO.EcoSystem;
 using Logging;
 using ToolBox;
-using ToolBox.Generics;
 
 namespace ALDATO.EcoSystem
 {
     public partial class ProcessWorker : IProcessWorker
     {
         /// <summary>
-        /// Yields each file item with a non-null CoverImages once per data object name; the cast
-        /// throws for an item that is not an album.
+        /// Yields one album per album name of the running job's items, holding every item of that
+        /// name; items without an album name are left out.
         /// </summary>
         public IEnumerable<IAlbumItem> Albums
         {
@@ -21,12 +20,11 @@ namespace ALDATO.EcoSystem
                 var fileNameFound = new List<string>();
                 foreach (IMediaItem mediaItem in mediaItemsFile)
                 {
-                    if (mediaItem.CoverImages == null)
+                    if (string.IsNullOrEmpty(AlbumName(mediaItem)))
                     {
                         continue;
                     }
-                    // Each item's data object must be non-null here, or ToString throws.
-                    string fileName = ((IDataIntf)mediaItem).GetDataObject().ToString();
+                    string fileName = AlbumName(mediaItem);
                     // A list lookup makes this quadratic in the number of items; the first item
                     // for a name wins.
                     if (fileNameFound.Contains(fileName))
@@ -34,7 +32,7 @@ namespace ALDATO.EcoSystem
                         continue;
                     }
                     fileNameFound.Add(fileName);
-                    yield return (IAlbumItem)mediaItem;
+                    yield return NewAlbumItem(fileName, mediaItemsFile.Where(e => AlbumName(e) == fileName));
                 }
             }
         }

@@ -4,7 +4,6 @@ using System.Linq;
 using ALDATO.EcoSystem;
 using ALDATO.Data;
 using ToolBox;
-using ToolBox.Extensions;
 
 namespace ALDATO.Proceeding
 {
