@@ -77,7 +77,7 @@ namespace ToolBox
                                     break;
                                 }
 
-                                ByteUtils.ReadBigEndianUInt16(reader); // version
+                                ByteUtils.ReadLittleEndianUInt16(reader); // version
                                 byte units = reader.ReadByte();
                                 dpiX = ByteUtils.ReadBigEndianUInt16(reader);
                                 dpiY = ByteUtils.ReadBigEndianUInt16(reader);
