@@ -10,7 +10,6 @@ using ALDATO.EcoSystem;
 using ALDATO.Properties;
 using Ixrolia.REST.Http;
 using ToolBox;
-using ToolBox.Drawing;
 
 namespace ALDATO.Worker
 {
