@@ -131,6 +131,7 @@ namespace ALDATO.EcoSystem
                 }
                 file.Save();
             }
+            OnPropertyChanged("_TagCurrent");
             State = ProcessState.Saved;
         }
 
