@@ -3,11 +3,9 @@ using Microsoft.WindowsAzure.Storage;
 using Microsoft.WindowsAzure.Storage.Blob;
 using Microsoft.WindowsAzure.Storage.Table;
 using ToolBox;
-using ToolBox.Extensions;
 using ToolBox.Azure;
 using Microsoft.WindowsAzure.Storage.Queue;
 using ALDATO.Data;
-using HtmlAgilityPack;
 using System.Security;
 
 namespace ALDATO.EcoSystem

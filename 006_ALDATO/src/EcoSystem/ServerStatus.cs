@@ -32,7 +32,7 @@ namespace ALDATO.EcoSystem
                 // A canceled operation still makes the check fail, but the user sees no error
                 // message for it.
                 if (showMessages && !(ex is OperationCanceledException))
-                    MessageToGuiProxy.DoMessage(true, "Fehler beim Server-Status-Check: {0}", ex.Message);
+                    MessageToGuiProxy.DoMessage(true, "ServerNotAvailable", ex.Message);
                 return false;
             }
 
@@ -45,12 +45,12 @@ namespace ALDATO.EcoSystem
                 case State.NotAvailable:
                     isOk = false;
                     if (showMessages)
-                        MessageToGuiProxy.DoMessage(true, "Fehler beim Server-Status-Check: {0}", string.Empty);
+                        MessageToGuiProxy.DoMessage(true, "ServerNotAvailable", string.Empty);
                     break;
                 case State.Maintenance:
                     isOk = false;
                     if (showMessages)
-                        MessageToGuiProxy.DoMessage(false, "{0}", config);
+                        MessageToGuiProxy.DoMessage(false, "ServerMaintenance", config);
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -65,7 +65,7 @@ namespace ALDATO.EcoSystem
             {
                 isOk = false;
                 if (showMessages)
-                    MessageToGuiProxy.DoMessage(false, "App-Update notwendig. Ihre Version ist zu alt. Installiert: {0}", config.MinAppVersion);
+                    MessageToGuiProxy.DoMessage(false, "ServerDemandsClientUpdate", config.MinAppVersion);
             }
 
             return isOk;

@@ -1,8 +1,5 @@
-using HtmlAgilityPack;
 using ALDATO.Data;
 using ALDATO.EcoSystem;
-using ALDATO.Worker.B2;
-using ALDATO.Worker.Discogs;
 using ALDATO.Worker.MusicBrainz;
 using ToolBox.Azure;
 using Logging;
@@ -14,8 +11,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using ToolBox;
-using ToolBox.Services;
-using ALDATO.Worker.GoMusic;
 using Microsoft.WindowsAzure.Storage.Table;
 using Microsoft.WindowsAzure.Storage.Blob;
 using System.Text;
@@ -36,7 +31,7 @@ namespace ALDATO.Worker
       this.cacheType = cacheType;
     }
 
-    private static IList<string> columns = new List<string> { "medium", "artwork_index", "url" };
+    private static IList<string> columns = new List<string> { "gid_release", "imageurl", "url" };
 
     /// <summary>
     /// Lazily creates the table on first use. The query methods below call tableGetter directly
@@ -67,11 +62,11 @@ namespace ALDATO.Worker
           .ToArray();
 
       if (!uids.Any())
-        return ProceedingResult.Completed;
+        return ProceedingResult.Success;
 
       Process(uids, job, mediaItem, processWorker);
 
-      return ProceedingResult.Completed;
+      return ProceedingResult.Success;
     }
 
     IEnumerable<IPictureProposal> Process(IEnumerable<IUID> uids, IJob job, IMediaItem mediaItem, IProcessWorker processWorker)
@@ -181,7 +176,7 @@ namespace ALDATO.Worker
       // a table query.
       Process(removeUIDs, job, albumItem, processWorker);
 
-      return ProceedingResult.Completed;
+      return ProceedingResult.Success;
     }
 
     private IEnumerable<WrkMBReleaseUrlInfo> LoadFromTable(string medium)
