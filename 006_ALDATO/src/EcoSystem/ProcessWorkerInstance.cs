@@ -232,6 +232,17 @@ namespace ALDATO.EcoSystem
         }
         #endregion
 
+        /// <summary>
+        /// Rates the connection 0..4 by loading the speed test blob of the maintenance container.
+        /// </summary>
+        public int AzureSpeedTest()
+        {
+            double speed;
+            int rating = AzureToolbox.AzureSpeedTest(SO.Blob_Maintenance(false), out speed);
+            Log<ProcessWorker>.LogInfo("Connection speed {0:0.0} MBit/s, index {1}", speed, rating);
+            return rating;
+        }
+
         #region secure keys
         /// <summary>
         /// Takes over the keys the licence service sends, encrypted for this computer's combined

@@ -74,6 +74,8 @@ namespace ALDATO.Proceeding
         TieReleaseUIDs(mediaItem, mediaItem.GetDataIntfs<ITagProposal>(), true);
         amazonUrlInfo.Process(job, mediaItem, processWorker);
         discogsUrlInfo.Process(job, mediaItem, processWorker);
+        // A picture without a tag, such as the file's own, belongs to the file's tag.
+        mediaItem.GetDataIntfs<IPictureProposal>().Where(e => e.GetDataIntf<ITagProposal>(false) == null).ForEach(e => e.AddDataIntf(mediaItem._TagOriginal));
         BuildResults(job, mediaItem);
         processWorker.GetWorkerIntf(WrkScorer.ID).Process(job, mediaItem);
       }
