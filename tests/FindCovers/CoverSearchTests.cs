@@ -126,9 +126,6 @@ namespace MTB.Tests.FindCovers
         {
             var worker = new ProcessWorker((ref int count) => null, count => { lock (jobsDone) jobsDone.Add(count); });
             worker.SecureKeys[ProcessWorker.StorageConnectionStringKey] = Emulator;
-            var cache = new BinaryCacheFiles(Path.Combine(songs.Folder, "cache"));
-            cache.Init();
-            worker.Cache = cache;
             worker.DegreeOfParallelism = 1;
             return worker;
         }

@@ -224,11 +224,6 @@ namespace ALDATO.EcoSystem
                     return cache;
                 }
             }
-            internal set
-            {
-                lock (registry)
-                    cache = value;
-            }
         }
         #endregion
 
