@@ -225,7 +225,6 @@ namespace ALDATO.EcoSystem
                 }
             }
         }
-        #endregion
 
         /// <summary>
         /// Rates the connection 0..4 by loading the speed test blob of the maintenance container.
@@ -237,6 +236,7 @@ namespace ALDATO.EcoSystem
             Log<ProcessWorker>.LogInfo("Connection speed {0:0.0} MBit/s, index {1}", speed, rating);
             return rating;
         }
+        #endregion
 
         #region secure keys
         /// <summary>
