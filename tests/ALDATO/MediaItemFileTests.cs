@@ -104,6 +104,18 @@ namespace MTB.Tests.ALDATO
             Assert.Empty(empty.GetUIDIntfs(WellKnownUIDs.MB_Release));
         }
 
+        [Fact]
+        public void UnreadableFileBecomesAnErrorOfItsItem()
+        {
+            string path = Path.Combine(songs.Folder, "broken.m4a");
+            File.WriteAllText(path, "no song");
+
+            var item = Read(path);
+
+            Assert.Single(item.Errors);
+            Assert.Null(item._TagOriginal);
+        }
+
         [Theory]
         [InlineData(@"C:\Music\a.mp3", true)]
         [InlineData("b.M4A", true)]

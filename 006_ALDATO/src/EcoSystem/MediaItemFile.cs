@@ -39,6 +39,20 @@ namespace ALDATO.EcoSystem
         /// </summary>
         public override void ReadMediaInfos()
         {
+            try
+            {
+                ReadTagLibFile();
+            }
+            catch (Exception ex)
+            {
+                // A file that cannot be read shows up as an error of its item.
+                this.AddExceptionError(ex);
+            }
+            OnPropertyChanged(string.Empty);
+        }
+
+        void ReadTagLibFile()
+        {
             using (TagLib.File file = TagLib.File.Create(FilePath))
             {
                 TagLib.Tag tag = file.Tag;
@@ -88,7 +102,6 @@ namespace ALDATO.EcoSystem
                     AddDataIntf(uid);
                 }
             }
-            OnPropertyChanged(string.Empty);
         }
 
         static bool IsFromFile(object dataIntf)
