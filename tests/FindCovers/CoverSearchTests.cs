@@ -122,9 +122,12 @@ namespace MTB.Tests.FindCovers
             return item;
         }
 
-        ProcessWorker Worker()
+        /// <summary>
+        /// A worker whose licence calls allow the given number of songs a job (all when null).
+        /// </summary>
+        ProcessWorker Worker(int? allowed = null)
         {
-            var worker = new ProcessWorker((ref int count) => null, count => { lock (jobsDone) jobsDone.Add(count); });
+            var worker = new ProcessWorker((ref int count) => { count = allowed ?? count; return null; }, count => { lock (jobsDone) jobsDone.Add(count); });
             worker.SecureKeys[ProcessWorker.StorageConnectionStringKey] = Emulator;
             worker.DegreeOfParallelism = 1;
             return worker;
@@ -180,6 +183,20 @@ namespace MTB.Tests.FindCovers
             Assert.Equal(0, job.JobProgress.ItemsDone);
             Assert.False(job.JobProgress.IsActive);
             Assert.Equal(new[] { 0 }, jobsDone);
+        }
+
+        [Fact]
+        public void TheLicenceLimitsTheSongsOfAJob()
+        {
+            var items = Enumerable.Range(0, 3).Select(i => Read(Song("Album", null))).ToArray();
+            var job = Job(items);
+
+            Worker(1).ProcessJob(job, CoverSearch);
+
+            Assert.Equal(new[] { items[0] }, job.MediaItems);
+            Assert.Equal(new[] { false, true, true }, items.Select(e => e.State == ProcessState.Unknown));
+            Assert.Equal(1, job.JobProgress.ItemsAll);
+            Assert.Equal(new[] { 1 }, jobsDone);
         }
 
         [Fact]
