@@ -30,7 +30,7 @@ namespace MTB.Tests.ITunes
         /// <summary>
         /// Writes a short MP3 (three silent MPEG frames) with tags.
         /// </summary>
-        private string Song(string relativePath, string title, uint trackNum = 1)
+        private string Song(string relativePath, string title, uint trackNum = 1, byte[] cover = null)
         {
             var path = Path.Combine(_library, relativePath);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
@@ -47,6 +47,8 @@ namespace MTB.Tests.ITunes
                 file.Tag.Album = "Album";
                 file.Tag.Year = 1999;
                 file.Tag.Track = trackNum;
+                if (cover != null)
+                    file.Tag.Pictures = new TagLib.IPicture[] { new TagLib.Picture(new TagLib.ByteVector(cover)) { Type = TagLib.PictureType.FrontCover } };
                 file.Save();
             }
             return path;
@@ -59,7 +61,7 @@ namespace MTB.Tests.ITunes
             // disappears after iTunes has listed it.
             for (uint i = 1; i <= 32; i++)
                 Song($"Mix/{i:00}.mp3", "Song " + i, i);
-            Song("Mix/Best/Top.mp3", "Top");
+            Song("Mix/Best/Top.mp3", "Top", 1, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
             var gone = Song("Mix/Gone.mp3", "Gone");
             var connector = new iTunesConnector();
             connector.ConnectToITunes();
@@ -78,9 +80,14 @@ namespace MTB.Tests.ITunes
             Assert.Equal(progress.OrderBy(p => p), progress);
             Assert.InRange(progress.Last(), 0.95, 1.0);
 
+            // What the "without cover" choice reads: the file's own data.
+            var top = (iTunesMediaFile)containers[1].MediaItems.Single();
             first.ReadMediaInfos();
+            top.ReadMediaInfos();
             Assert.True(first.MediaInfosRead);
             Assert.Equal("Song 1", first._TagOriginal.Title);
+            Assert.False(first._PictureOriginal.HasPicture);
+            Assert.True(top._PictureOriginal.HasPicture);
         }
 
         [Fact]
