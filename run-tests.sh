@@ -4,7 +4,7 @@ set -euo pipefail
 cd "$(dirname "$0")"
 
 # Mono runs the net48 tests; libgdiplus serves System.Drawing.
-if ! command -v mono >/dev/null || [ ! -e /usr/lib/libgdiplus.so ] && [ ! -e /usr/lib/x86_64-linux-gnu/libgdiplus.so.0 ]; then
+if ! command -v mono >/dev/null || [ -z "$(ls /usr/lib/libgdiplus.so* /usr/lib/*/libgdiplus.so* 2>/dev/null)" ]; then
     apt-get update -qq
     DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mono-devel libgdiplus >/dev/null
 fi
