@@ -181,13 +181,14 @@ namespace MTBGUI
         {
             switch(e.NewProcessState)
             {
-                // Only these two states refresh the selection bindings; other states raise
-                // nothing.
+                // Only the start and the end of processing refresh the selection bindings;
+                // other states raise nothing.
                 case ProcessState.Processing:
                     NotifyPropertyChanged("CurrentSelectedMediaItem");
                     NotifyPropertyChanged("CurrentSelectedMediaItems");
                     break;
                 case ProcessState.DoneAndProposalsFound:
+                case ProcessState.DoneAndNothingFound:
                     NotifyPropertyChanged("CurrentSelectedMediaItem");
                     NotifyPropertyChanged("CurrentSelectedMediaItems");
                     break;
