@@ -165,6 +165,11 @@ namespace MTB.Tests.FindCovers
             Assert.Equal(2, job.JobProgress.ItemsDone);
             Assert.False(job.JobProgress.IsActive);
             Assert.Equal(new[] { 2 }, jobsDone);
+
+            // searched again: the same results, not doubled
+            Worker().ProcessJob(Job(found), CoverSearch);
+            Assert.Equal(2, found.Results.Count());
+            Assert.Equal(release, found.Results.First()._TagProposal.GetUIDIntfs(WellKnownUIDs.MB_Release).Single().Value);
         }
 
         [Fact]

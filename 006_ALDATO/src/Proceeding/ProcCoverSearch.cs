@@ -71,6 +71,9 @@ namespace ALDATO.Proceeding
       mediaItem.State = ProcessState.Processing;
       try
       {
+        // A song searched before starts again from what its file gave, so results are not doubled.
+        if (mediaItem.GetDataIntfs<IResult>().Any())
+          mediaItem.DeleteDataIntfs();
         TieReleaseUIDs(mediaItem, mediaItem.GetDataIntfs<ITagProposal>(), true);
         amazonUrlInfo.Process(job, mediaItem, processWorker);
         discogsUrlInfo.Process(job, mediaItem, processWorker);
