@@ -5,17 +5,10 @@ namespace ALDATO.Annotations
 // ReSharper restore CheckNamespace
 {
     /// <summary>
-    /// Marks a method that raises PropertyChanged for the property named by its parameter.
+    /// Marks a method that raises PropertyChanged.
     /// </summary>
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute
     {
-        public NotifyPropertyChangedInvocatorAttribute() { }
-        public NotifyPropertyChangedInvocatorAttribute(string parameterName)
-        {
-            ParameterName = parameterName;
-        }
-
-        public string ParameterName { get; private set; }
     }
 }

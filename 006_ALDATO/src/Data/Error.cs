@@ -7,8 +7,6 @@ namespace ALDATO.Data
     /// </summary>
     public class Error : DataIntfBase, IError
     {
-        public Error() {}
-
         public string TextUser { get; set; }
         public string TextExceptions { get; set; }
         public DateTime TimeStamp { get; set; }

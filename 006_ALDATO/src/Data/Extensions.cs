@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using ALDATO.EcoSystem;
+using ToolBox;
 
 namespace ALDATO.Data
 {
@@ -17,18 +18,12 @@ namespace ALDATO.Data
             var error = new Error
             {
                 TextUser = textUser ?? ex.Message,
-                TextExceptions = string.Join("\r\n", GetExceptions(ex).Select(e => e.GetType().Name + ": " + e.Message)),
+                TextExceptions = ex.GetCompleteMessage(false),
                 TimeStamp = DateTime.Now,
                 Location = location ?? (ex.TargetSite != null ? ex.TargetSite.DeclaringType + "." + ex.TargetSite.Name : null),
                 Callstack = ex.StackTrace == null ? null : string.Join("\r\n", ex.StackTrace.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries).Select(l => l.Trim()))
             };
             mediaItem.AddDataIntf(error);
-        }
-
-        static System.Collections.Generic.IEnumerable<Exception> GetExceptions(Exception ex)
-        {
-            for (; ex != null; ex = ex.InnerException)
-                yield return ex;
         }
     }
 }

@@ -8,8 +8,6 @@ namespace ALDATO.Data
     /// </summary>
     public class ScoreRelease : DataIntfBase, IScoreRelease
     {
-        public ScoreRelease() {}
-
         public double ScoreValue { get; set; }
         public bool? IsOriginal { get; set; }
         public bool? IsArtistSame { get; set; }

@@ -7,8 +7,6 @@ namespace ALDATO.Data
     /// </summary>
     public class ScoreResult : ScoreRelease, IScoreResult
     {
-        public ScoreResult() {}
-
         public long? ImageSize { get; set; }
         public InfoSource? ImageSource { get; set; }
         public int? ImageHW { get; set; }

@@ -8,8 +8,6 @@ namespace ALDATO.Data
     /// </summary>
     public class TagProposal : DataIntfBase, ITagProposal
     {
-        public TagProposal() {}
-
         public bool UseTitle { get; set; }
         public string Title { get; set; }
         public bool UseArtist { get; set; }

@@ -5,6 +5,5 @@ namespace ALDATO.Data
     /// </summary>
     public class TagWriteable : TagProposal, ITagWriteable
     {
-        public TagWriteable() {}
     }
 }
