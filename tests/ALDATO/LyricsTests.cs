@@ -24,14 +24,12 @@ namespace MTB.Tests.ALDATO
         public void SavedLyricsAreReadBackFromTheFile(string ext)
         {
             string path = songs.Make(ext);
-            var item = new MediaItemFile(path);
-            item.ReadMediaInfos();
+            var item = SongFiles.Read(path);
             Assert.Null(item._TagCurrent.Lyrics);
 
             item.SaveProposals(new IDataIntfBase[] { new TagProposal { Lyrics = "Line one\nLine two", UseLyrics = true } });
 
-            var reread = new MediaItemFile(path);
-            reread.ReadMediaInfos();
+            var reread = SongFiles.Read(path);
             Assert.Equal("Line one\nLine two", reread._TagCurrent.Lyrics);
             Assert.Equal("Title", reread._TagCurrent.Title);
         }

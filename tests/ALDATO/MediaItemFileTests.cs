@@ -4,6 +4,7 @@ using System.Linq;
 using ALDATO.Data;
 using ALDATO.EcoSystem;
 using Xunit;
+using static MTB.Tests.ALDATO.SongFiles;
 
 namespace MTB.Tests.ALDATO
 {
@@ -14,13 +15,6 @@ namespace MTB.Tests.ALDATO
         public void Dispose()
         {
             songs.Dispose();
-        }
-
-        static MediaItemFile Read(string path)
-        {
-            var item = new MediaItemFile(path);
-            item.ReadMediaInfos();
-            return item;
         }
 
         [Theory]

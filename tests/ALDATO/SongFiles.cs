@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using ALDATO.EcoSystem;
 
 namespace MTB.Tests.ALDATO
 {
@@ -53,6 +54,16 @@ namespace MTB.Tests.ALDATO
                 }
             }
             return path;
+        }
+
+        /// <summary>
+        /// The song item of a file, read.
+        /// </summary>
+        public static MediaItemFile Read(string path)
+        {
+            var item = new MediaItemFile(path);
+            item.ReadMediaInfos();
+            return item;
         }
 
         static byte[] Mp3()

@@ -16,6 +16,7 @@ using MTB.Tests.ALDATO;
 using ToolBox;
 using ToolBox.Azure;
 using Xunit;
+using static MTB.Tests.ALDATO.SongFiles;
 
 namespace MTB.Tests.FindCovers
 {
@@ -113,13 +114,6 @@ namespace MTB.Tests.FindCovers
                 file.Save();
             }
             return path;
-        }
-
-        static MediaItemFile Read(string path)
-        {
-            var item = new MediaItemFile(path);
-            item.ReadMediaInfos();
-            return item;
         }
 
         /// <summary>
