@@ -8,18 +8,15 @@ namespace ToolBox
     /// </summary>
     public abstract class DisposableObject : IDisposable
     {
-        /// <summary>
-        /// True once the object has been disposed.
-        /// </summary>
-        public bool IsDisposed { get; private set; }
+        private bool disposed;
 
         public void Dispose()
         {
-            if (IsDisposed)
+            if (disposed)
             {
                 return;
             }
-            IsDisposed = true;
+            disposed = true;
             DisposeManagedResources();
         }
 

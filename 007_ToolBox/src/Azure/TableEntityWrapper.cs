@@ -29,13 +29,10 @@ namespace ToolBox.Azure
 
     /// <summary>
     /// A table entity over a plain object: its public properties are the entity's properties, and
-    /// the members given to DefineTableKeys for its type are PartitionKey and RowKey. A type without
-    /// keys defined keeps them in the wrapper.
+    /// the members given to DefineTableKeys for its type are PartitionKey and RowKey.
     /// </summary>
     public class TableEntityWrapper<T> : TableEntityWrapper, ITableEntity where T : class, new()
     {
-        private readonly string[] ownKeys = new string[ 2 ];
-
         public TableEntityWrapper() : this( new T() )
         { }
 
@@ -74,21 +71,13 @@ namespace ToolBox.Azure
 
         private static MemberInfo KeyMember( int index )
         {
-            Tuple<MemberInfo, MemberInfo> keys;
-            if( !Registry.TryGetValue( typeof( T ), out keys ) )
-            {
-                return null;
-            }
+            Tuple<MemberInfo, MemberInfo> keys = Registry[ typeof( T ) ];
             return index == 0 ? keys.Item1 : keys.Item2;
         }
 
         private string GetKey( int index )
         {
             MemberInfo member = KeyMember( index );
-            if( member == null )
-            {
-                return ownKeys[ index ];
-            }
             object value = member is PropertyInfo ? ( (PropertyInfo)member ).GetValue( WrappedObject ) : ( (FieldInfo)member ).GetValue( WrappedObject );
             return Convert.ToString( value, CultureInfo.InvariantCulture );
         }
@@ -96,11 +85,7 @@ namespace ToolBox.Azure
         private void SetKey( int index, string value )
         {
             MemberInfo member = KeyMember( index );
-            if( member == null )
-            {
-                ownKeys[ index ] = value;
-            }
-            else if( member is PropertyInfo )
+            if( member is PropertyInfo )
             {
                 PropertyInfo property = (PropertyInfo)member;
                 property.SetValue( WrappedObject, Convert.ChangeType( value, property.PropertyType, CultureInfo.InvariantCulture ) );
