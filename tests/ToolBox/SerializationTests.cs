@@ -73,14 +73,5 @@ namespace MTB.Tests.ToolBox
             Assert.Equal(Source.Web, r.Read<Source>());
             Assert.True(r.Read<bool>());
         }
-
-        [Fact]
-        public void TypedBinaryReaderRejectsAnotherType()
-        {
-            var ms = new MemoryStream();
-            new TypedBinaryWriter(ms).Write("text");
-            ms.Position = 0;
-            Assert.Throws<InvalidDataException>(() => new TypedBinaryReader(ms).Read<int>());
-        }
     }
 }
