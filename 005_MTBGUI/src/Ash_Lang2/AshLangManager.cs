@@ -10,8 +10,7 @@ namespace Ash_Lang2
     /// <summary>
     /// Keeps the language files of each application and the texts of the current language.
     /// A language file is named &lt;prefix&gt;&lt;language id&gt;.lng, e.g. "MP3CF-en-US.lng", and holds
-    /// UTF-8 lines "key=text"; \r, \n, \t and \\ in a text are escapes, lines starting with '#' are
-    /// comments.
+    /// UTF-8 lines "key=text"; \r and \n in a text are escapes, lines starting with '#' are comments.
     /// </summary>
     public static class AshLangManager
     {
@@ -21,7 +20,6 @@ namespace Ash_Lang2
             public LanguageID Language;
         }
 
-        private static readonly object _sync = new object();
         private static readonly Dictionary<string, List<LanguageFile>> _files = new Dictionary<string, List<LanguageFile>>(StringComparer.OrdinalIgnoreCase);
         private static Dictionary<string, string> _texts = new Dictionary<string, string>();
         private static LanguageID _currentLanguage = new LanguageID(string.Empty);
@@ -46,10 +44,7 @@ namespace Ash_Lang2
                 }
             }
 
-            lock (_sync)
-            {
-                _files[appId] = files;
-            }
+            _files[appId] = files;
             LoadTexts();
         }
 
@@ -99,59 +94,32 @@ namespace Ash_Lang2
         private static List<LanguageFile> GetFiles(string appId)
         {
             List<LanguageFile> files;
-            lock (_sync)
-            {
-                return _files.TryGetValue(appId, out files) ? files : new List<LanguageFile>();
-            }
+            return _files.TryGetValue(appId, out files) ? files : new List<LanguageFile>();
         }
 
         private static void LoadTexts()
         {
             var texts = new Dictionary<string, string>();
-            lock (_sync)
+            foreach (var files in _files.Values)
             {
-                foreach (var files in _files.Values)
+                var file = files.FirstOrDefault(f => string.Equals(f.Language.FullID, _currentLanguage.FullID, StringComparison.OrdinalIgnoreCase))
+                           ?? files.FirstOrDefault(f => string.Equals(f.Language.PrimaryID, _currentLanguage.PrimaryID, StringComparison.OrdinalIgnoreCase));
+                if (file == null)
                 {
-                    var file = files.FirstOrDefault(f => f.Language.Equals(_currentLanguage))
-                               ?? files.FirstOrDefault(f => string.Equals(f.Language.PrimaryID, _currentLanguage.PrimaryID, StringComparison.OrdinalIgnoreCase));
-                    if (file == null)
+                    continue;
+                }
+
+                foreach (var line in File.ReadAllLines(file.Path, Encoding.UTF8))
+                {
+                    var separator = line.IndexOf('=');
+                    if (line.StartsWith("#") || separator <= 0)
                     {
                         continue;
                     }
-
-                    foreach (var line in File.ReadAllLines(file.Path, Encoding.UTF8))
-                    {
-                        var separator = line.IndexOf('=');
-                        if (line.StartsWith("#") || separator <= 0)
-                        {
-                            continue;
-                        }
-                        texts[line.Substring(0, separator).Trim()] = Unescape(line.Substring(separator + 1));
-                    }
+                    texts[line.Substring(0, separator).Trim()] = line.Substring(separator + 1).Replace("\\r", "\r").Replace("\\n", "\n");
                 }
             }
             _texts = texts;
-        }
-
-        private static string Unescape(string text)
-        {
-            var sb = new StringBuilder(text.Length);
-            for (int i = 0; i < text.Length; i++)
-            {
-                if (text[i] == '\\' && i + 1 < text.Length)
-                {
-                    switch (text[++i])
-                    {
-                        case 'r': sb.Append('\r'); continue;
-                        case 'n': sb.Append('\n'); continue;
-                        case 't': sb.Append('\t'); continue;
-                        case '\\': sb.Append('\\'); continue;
-                        default: sb.Append('\\'); break;
-                    }
-                }
-                sb.Append(text[i]);
-            }
-            return sb.ToString();
         }
     }
 }

@@ -1,5 +1,3 @@
-using System;
-
 namespace LangID2.Interop
 {
     /// <summary>
@@ -23,22 +21,6 @@ namespace LangID2.Interop
         public string PrimaryID
         {
             get { return FullID.Split('-')[0]; }
-        }
-
-        public override bool Equals(object obj)
-        {
-            var other = obj as LanguageID;
-            return other != null && string.Equals(FullID, other.FullID, StringComparison.OrdinalIgnoreCase);
-        }
-
-        public override int GetHashCode()
-        {
-            return FullID.ToLowerInvariant().GetHashCode();
-        }
-
-        public override string ToString()
-        {
-            return FullID;
         }
     }
 }
