@@ -176,7 +176,7 @@ namespace MTBGUI.UserControls.MediaItemListItemControl
                         var ms = ClipboardTools.GetPictureFromDrop(sender, e);
                         if (ms != null)
                         {
-                            // A dropped file becomes a front cover marked as embedded, with no
+                            // A dropped file becomes a front cover marked as user data, with no
                             // URL, and flagged for use before it is handed to SaveProposals.
                             var pictureProposalNew = new PictureProposal(PictureType.CoverFront, ms.ToArray(), InfoSource.UserData, string.Empty)
                             {

@@ -5,7 +5,7 @@ using System.Windows.Data;
 namespace MTBGUI.UserControls.SimpleMediaPlayerControl.Converters
 {
 	/// <summary>
-	/// Converts a TimeSpan to its total seconds (for a slider) and back.
+	/// Converts a TimeSpan to its total seconds (for a slider); one-way only.
 	/// </summary>
 	public class TimeSpanToSecondsConverter : IValueConverter
 	{
@@ -16,7 +16,7 @@ namespace MTBGUI.UserControls.SimpleMediaPlayerControl.Converters
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			return TimeSpan.FromSeconds(System.Convert.ToDouble(value, culture));
+			return null;
 		}
 	}
 }
