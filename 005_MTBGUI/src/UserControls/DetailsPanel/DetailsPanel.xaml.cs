@@ -19,8 +19,8 @@ namespace MTBGUI.UserControls.DetailsPanel
         }
 
         /// <summary>
-        /// Set by the main window when it is activated; the paste button is enabled only while the
-        /// clipboard holds an image.
+        /// Set by the main window when it is activated; the paste button (the window's Paste command)
+        /// is enabled only while the clipboard holds an image.
         /// </summary>
         public bool ClipboardHasImage
         {
@@ -43,12 +43,6 @@ namespace MTBGUI.UserControls.DetailsPanel
                 };
                 mediaItem.SaveProposals(new List<IDataIntfBase> { pictureProposal });
             }
-        }
-
-        private void PasteCoverButton_Click(object sender, RoutedEventArgs e)
-        {
-            UsePictureFromBytes(ClipboardTools.PictureFromClipboard().ToArray());
-            AshInetConnector.LogFeature(AshInetMTBFeature.Use_Cover_FromClipboard);
         }
 
         private void CoverBorder_DragOver(object sender, DragEventArgs e)
