@@ -90,6 +90,10 @@ namespace MTB.Tests.ALDATO
             Assert.Empty(cleaned.GetUIDIntfs(WellKnownUIDs.DiscogsRelease));
             Assert.Equal("New Title", cleaned._TagOriginal.Title);
             Assert.True(cleaned._PictureOriginal.HasPicture);
+            using (var file = TagLib.File.Create(path))
+                Assert.All(PrivateFrameIdents.IDs, id => Assert.Null(file is TagLib.Mpeg4.File
+                    ? ((TagLib.Mpeg4.AppleTag)file.GetTag(TagLib.TagTypes.Apple)).GetDashBox(PrivateFrameIdents.MeanAppletag, id)
+                    : (object)TagLib.Id3v2.PrivateFrame.Get((TagLib.Id3v2.Tag)file.GetTag(TagLib.TagTypes.Id3v2), id, false)));
 
             cleaned.DeleteAllTagInformation();
             var empty = Read(path);
@@ -108,6 +112,8 @@ namespace MTB.Tests.ALDATO
 
             Assert.Single(item.Errors);
             Assert.Null(item._TagOriginal);
+            Assert.Null(item._TagCurrent.Album);
+            Assert.False(item._PictureCurrent.HasPicture);
         }
 
         [Theory]

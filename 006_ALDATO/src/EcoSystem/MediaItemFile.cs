@@ -45,8 +45,14 @@ namespace ALDATO.EcoSystem
             }
             catch (Exception ex)
             {
-                // A file that cannot be read shows up as an error of its item.
+                // A file that cannot be read shows up as an error of its item, with an empty
+                // current tag and picture.
                 this.AddExceptionError(ex);
+                if (_TagCurrent == null)
+                {
+                    _TagCurrent = new TagWriteable();
+                    pictureCurrent = new PictureWriteable { Type = PictureType.CoverFront };
+                }
             }
             OnPropertyChanged(string.Empty);
         }
@@ -216,7 +222,7 @@ namespace ALDATO.EcoSystem
         }
 
         /// <summary>
-        /// Null data deletes the frame. PRIV frames are kept behind all other frames. A passed-in
+        /// Null data deletes the frame, and adds none where there is none. PRIV frames are kept behind all other frames. A passed-in
         /// TagLib file is not saved here; the caller saves it.
         /// </summary>
         public override bool SavePrivateDatas(IEnumerable<KeyValuePair<string, byte[]>> frameDatas, object tagLibFile = null)
@@ -229,7 +235,7 @@ namespace ALDATO.EcoSystem
                 if (file is TagLib.Mpeg4.File)
                 {
                     var appleTag = (TagLib.Mpeg4.AppleTag)file.GetTag(TagLib.TagTypes.Apple, true);
-                    foreach (var frameData in frameDatas)
+                    foreach (var frameData in frameDatas.Where(d => d.Value != null || appleTag.GetDashBox(PrivateFrameIdents.MeanAppletag, d.Key) != null))
                         appleTag.SetDashBox(PrivateFrameIdents.MeanAppletag, frameData.Key, frameData.Value == null ? null : Convert.ToBase64String(frameData.Value));
                 }
                 else
