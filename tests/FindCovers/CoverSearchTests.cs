@@ -111,6 +111,7 @@ namespace MTB.Tests.FindCovers
                 file.Tag.Performers = new[] { "Band" };
                 file.Tag.Album = album;
                 file.Tag.MusicBrainzReleaseId = releaseId;
+                file.Tag.Comment = "first pressing";
                 file.Save();
             }
             return path;
@@ -164,6 +165,26 @@ namespace MTB.Tests.FindCovers
             Worker().ProcessJob(Job(found), CoverSearch);
             Assert.Equal(2, found.Results.Count());
             Assert.Equal(release, found.Results.First()._TagProposal.GetUIDIntfs(WellKnownUIDs.MB_Release).Single().Value);
+        }
+
+        [Fact]
+        public void OptimizingTheBestResultKeepsTheSongsOriginalForRestore()
+        {
+            string release = Guid.NewGuid().ToString();
+            Row(so => so.Table_AmazonUrlInfo(), release, 0, Image("optimize.jpg", 400, 3000));
+            string path = Song("Album", release);
+            var song = Read(path);
+            Worker().ProcessJob(Job(song), CoverSearch);
+
+            // as SaveMediaProposalsPanel saves the best result, Clear comment on
+            var best = song.Results.First();
+            best._PictureProposal.UsePicture = true;
+            best._TagProposal.Comments = string.Empty;
+            best._TagProposal.UseComments = true;
+            song.SaveProposals(new IDataIntfBase[] { best._PictureProposal, best._TagProposal });
+
+            Assert.True(Read(path).RestoreOriginalData());
+            Assert.Equal("first pressing", Read(path)._TagOriginal.Comments);
         }
 
         [Fact]

@@ -141,7 +141,8 @@ namespace ALDATO.Proceeding
 
       var pictureProposal = new PictureProposal(PictureType.CoverFront, imageData, source, imageUrl);
       pictureProposal.AddDataIntf(new WebLink(source, url ?? imageUrl, true, true));
-      pictureProposal.AddDataIntf(tagProposal);
+      // A copy, so what is set on the result's tag proposal never changes the song's own tag.
+      pictureProposal.AddDataIntf(TagProposal.Copy(tagProposal, true));
       mediaItem.AddDataIntf(pictureProposal);
       return pictureProposal;
     }
