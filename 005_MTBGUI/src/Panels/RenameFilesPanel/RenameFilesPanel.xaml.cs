@@ -40,7 +40,8 @@ namespace MTBGUI.Panels.RenameFilesPanel
         /// <summary>
         /// The pattern is a format string over the current tag: {0} artist, {1} title, {2} album,
         /// {3} year, {4} track number. "{4:00} {1}" gives "03 Title.mp3". Characters not allowed in
-        /// file names become '_'.
+        /// file names become '_'. Tags that give the pattern nothing give no name, and the song
+        /// keeps its file.
         /// </summary>
         private static string NewFileName(IMediaItem mediaItem, string pattern)
         {
@@ -48,6 +49,10 @@ namespace MTBGUI.Panels.RenameFilesPanel
             try
             {
                 var name = string.Format(pattern, tag.Artist, tag.Title, tag.Album, tag.Year, tag.TrackNum);
+                if (name == string.Format(pattern, new object[5]))
+                {
+                    return null;
+                }
                 return PathEx.RemoveInvalidCharacters(name, '_').Trim() + mediaItem.MediaFile.FileExtension;
             }
             catch (FormatException)
