@@ -43,6 +43,10 @@ namespace MTBGUI
 
             try
             {
+                // The log file a problem report carries, in the user's application data folder (a
+                // config file can name no per-user folder).
+                Trace.Listeners.Add(new TextWriterTraceListener(Path.Combine(PathEx.GetUserAppDataPath(true), "MTBGUI.log")));
+
                 // The logging listener is optional. A missing assembly gives null, and load
                 // failures are swallowed.
                 var type = Type.GetType("SmartInspectListener.TraceListenerSI, SmartInspectListener");
