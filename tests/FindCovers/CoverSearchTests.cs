@@ -172,6 +172,7 @@ namespace MTB.Tests.FindCovers
         {
             string release = Guid.NewGuid().ToString();
             Row(so => so.Table_AmazonUrlInfo(), release, 0, Image("optimize.jpg", 400, 3000));
+            Row(so => so.Table_DiscogsUrlInfo(), release, 0, baseUrl + "optimize.jpg");
             string path = Song("Album", release);
             var song = Read(path);
             Worker().ProcessJob(Job(song), CoverSearch);
