@@ -114,6 +114,10 @@ namespace MTB.Tests.ALDATO
             Assert.Null(item._TagOriginal);
             Assert.Null(item._TagCurrent.Album);
             Assert.False(item._PictureCurrent.HasPicture);
+
+            Assert.False(item.DeletePrivateDatas());
+            item.DeleteAllTagInformation();
+            Assert.Equal(2, item.Errors.Count());
         }
 
         [Theory]

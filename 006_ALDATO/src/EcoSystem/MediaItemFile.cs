@@ -175,10 +175,19 @@ namespace ALDATO.EcoSystem
 
         public override void DeleteAllTagInformation()
         {
-            using (TagLib.File file = TagLib.File.Create(FilePath))
+            try
             {
-                file.RemoveTags(TagLib.TagTypes.AllTags);
-                file.Save();
+                using (TagLib.File file = TagLib.File.Create(FilePath))
+                {
+                    file.RemoveTags(TagLib.TagTypes.AllTags);
+                    file.Save();
+                }
+            }
+            catch (Exception ex)
+            {
+                // A file that cannot be opened or saved keeps its current tag and picture.
+                this.AddExceptionError(ex);
+                return;
             }
             _TagCurrent = new TagWriteable();
             pictureCurrent = new PictureWriteable { Type = PictureType.CoverFront };
@@ -229,9 +238,10 @@ namespace ALDATO.EcoSystem
         {
             if (!CanStorePrivateData)
                 return false;
-            TagLib.File file = tagLibFile as TagLib.File ?? TagLib.File.Create(FilePath);
+            TagLib.File file = null;
             try
             {
+                file = tagLibFile as TagLib.File ?? TagLib.File.Create(FilePath);
                 if (file is TagLib.Mpeg4.File)
                 {
                     var appleTag = (TagLib.Mpeg4.AppleTag)file.GetTag(TagLib.TagTypes.Apple, true);
@@ -259,9 +269,14 @@ namespace ALDATO.EcoSystem
                     file.Save();
                 return true;
             }
+            catch (Exception)
+            {
+                // A file that cannot be opened or saved stores nothing.
+                return false;
+            }
             finally
             {
-                if (file != tagLibFile)
+                if (file != null && file != tagLibFile)
                     file.Dispose();
             }
         }
