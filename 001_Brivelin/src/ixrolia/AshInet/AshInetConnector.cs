@@ -167,10 +167,16 @@ namespace ixrolia.AshInet
             {
                 AshInet2Api.AinetResult AshResult = AshInet2Api.Initialize(ProgramStartPath, VersionInfo, initLangID);
 
-                // Only CloseApp and RestartApplication map to a different result. Every other
-                // native value keeps the Ok set above.
+                // CloseApp, RestartApplication and the failures map to their own result. NothingToDo,
+                // True and False keep the Ok set above.
                 switch( AshResult )
                 {
+                    case AshInet2Api.AinetResult.Error :
+                    case AshInet2Api.AinetResult.Aborted :
+                    case AshInet2Api.AinetResult.InvalidConfiguration :
+                    case AshInet2Api.AinetResult.NoLangPack :
+                        result = AshInetHelper.GetAshInetResult(AshResult);
+                        break;
                     case AshInet2Api.AinetResult.CloseApp :
                         result = AshInetResult.CloseApp;
                         break;
@@ -184,7 +190,7 @@ namespace ixrolia.AshInet
                 }
 
 
-                // After CloseApp or RestartApplication the connector stays uninitialized, and
+                // After CloseApp, RestartApplication or a failure the connector stays uninitialized, and
                 // later gated calls skip the library.
                 AshInetInitialized = (result == AshInetResult.Ok);
 
