@@ -104,5 +104,21 @@ namespace MTB.Tests.ITunes
                 Assert.Equal("New", file.Tag.Title);
             Assert.Equal("New", track.Name);
         }
+
+        [Fact]
+        public void AnITunesOnlyItemKeepsTheSavedTagAsItsOriginalAndLeavesNoTemporaryFile()
+        {
+            var path = Song("Cloud.mp3", "Old");
+            var item = new iTunesMediaItem(new iTunesLib.iTunesAppClass().LibraryPlaylist.Tracks[1]);
+            var tempFiles = Directory.GetFiles(Path.GetTempPath(), "tmp*.tmp");
+
+            item.SaveProposals(new IDataIntfBase[] { new TagProposal { Title = "New", UseTitle = true },
+                new PictureProposal { Type = PictureType.CoverFront, PictureData = new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 }, UsePicture = true } });
+
+            Assert.Equal("New", item._TagOriginal.Title);
+            Assert.Equal(tempFiles, Directory.GetFiles(Path.GetTempPath(), "tmp*.tmp"));
+            using (var file = TagLib.File.Create(path))
+                Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 }, file.Tag.Pictures.Single().Data.Data);
+        }
     }
 }

@@ -67,6 +67,7 @@ namespace MediaConnector.iTunesConnector
 
             // A missing key and a missing value both count as "not installed"; a value that exists
             // with an empty content still returns true.
+            using (key)
             if (key == null || key.GetValue(valueName) == null)
                 return false;
             else
@@ -79,10 +80,10 @@ namespace MediaConnector.iTunesConnector
             {
                 // Both the iTunes registry key and a COM server executable that exists on disk are
                 // required; a stale CLSID entry whose file was removed makes this false.
-                RegistryKey? key = Registry.LocalMachine.OpenSubKey(@"Software\Apple Computer, Inc.\iTunes");
+                using RegistryKey? key = Registry.LocalMachine.OpenSubKey(@"Software\Apple Computer, Inc.\iTunes");
 
                 bool comExists = false;
-                RegistryKey? comKey = Registry.ClassesRoot.OpenSubKey(string.Format(@"CLSID\{0}\LocalServer32", COMInterfaceGUID));
+                using RegistryKey? comKey = Registry.ClassesRoot.OpenSubKey(string.Format(@"CLSID\{0}\LocalServer32", COMInterfaceGUID));
 
                 if (comKey != null)
                 {
@@ -227,8 +228,8 @@ namespace MediaConnector.iTunesConnector
 
                 // The total counts library tracks plus every playlist entry, since playlist tracks
                 // are visited a second time; e.g. 1000 library tracks and 500 playlist entries
-                // give 1500.
-                int sumAllItems = mediaItemContainers.Sum(mc => mc.ItemCountPreview) + myITunes.LibraryPlaylist.Tracks.Count;
+                // give 1500. It is at least 1, as the fractions below divide by it.
+                int sumAllItems = Math.Max(1, mediaItemContainers.Sum(mc => mc.ItemCountPreview) + myITunes.LibraryPlaylist.Tracks.Count);
 
                 PrepareReadItems(sumAllItems, percentProgressCallback);
 

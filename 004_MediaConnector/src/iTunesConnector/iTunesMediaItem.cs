@@ -103,12 +103,13 @@ namespace MediaConnector.iTunesConnector
             {
                 if (_myTrack.Artwork.Count > 0)
                 {
+                    string? pictureFilePath = null;
                     try
                     {
                         // Only the first artwork is read as the original picture.
                         var artwork = _myTrack.Artwork[1]!;
                         //Get File in a temporary folder 
-                        var pictureFilePath = Path.ChangeExtension(Path.GetTempPath() + Guid.NewGuid(), ArtworkFormatToFileExtension(artwork.Format));
+                        pictureFilePath = Path.ChangeExtension(Path.GetTempPath() + Guid.NewGuid(), ArtworkFormatToFileExtension(artwork.Format));
                         artwork.SaveArtworkToFile(pictureFilePath);
                         if (File.Exists(pictureFilePath))
                         {
@@ -124,13 +125,17 @@ namespace MediaConnector.iTunesConnector
                             // The picture is reduced to the size set by
                             // JobOptions.C_MaxPictureSize before it is stored.
                             PictureToProposal(pictureFilePath, newPicture, JobOptions.C_MaxPictureSize);
-
-                            File.Delete(pictureFilePath);
                         }
                     }
                     catch (Exception ex)
                     {
                         Log<iTunesMediaItem>.LogError("ReadMediaInfos: {0}", ex.Message);
+                    }
+                    finally
+                    {
+                        // The extracted artwork is deleted also when reading or resizing it failed.
+                        if (pictureFilePath != null)
+                            File.Delete(pictureFilePath);
                     }
                 }
 
@@ -232,7 +237,7 @@ namespace MediaConnector.iTunesConnector
                     {
 
                         //Get File in a temporary folder 
-                        var pictureFilePath = Path.ChangeExtension(Path.GetTempFileName(), ".jpg");
+                        var pictureFilePath = Path.ChangeExtension(Path.GetTempPath() + Guid.NewGuid(), ".jpg");
                         //Save the file in the temporary folder
                         File.WriteAllBytes(pictureFilePath, pictureCurrent.PictureData);
                         try
@@ -282,7 +287,7 @@ namespace MediaConnector.iTunesConnector
         {
             if (SourceProposal is TagProposal)
             {
-                targetProposal = TagProposal.Copy((ITagProposal)SourceProposal, false);
+                ((TagProposal?)targetProposal)!.CopyFrom((ITagProposal)SourceProposal);
             }
             else if (SourceProposal is PictureProposal)
             {

@@ -54,7 +54,7 @@ namespace ALDATO.Data
             return r;
         }
 
-        internal void CopyFrom(ITagProposal source)
+        public void CopyFrom(ITagProposal source)
         {
             UseTitle = source.UseTitle; Title = source.Title;
             UseArtist = source.UseArtist; Artist = source.Artist;
