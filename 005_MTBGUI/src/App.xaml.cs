@@ -215,7 +215,7 @@ namespace MTBGUI
             // Precedence is: registry langID, then the Language setting, then the installed UI
             // culture name, e.g. "de-DE".
             string langID = string.Empty;
-            Microsoft.Win32.RegistryKey key = Registry.CurrentUser.OpenSubKey("Software\\Pelmerel\\Pelmerel MP3 Cover Finder\\");
+            using Microsoft.Win32.RegistryKey key = Registry.CurrentUser.OpenSubKey("Software\\Pelmerel\\Pelmerel MP3 Cover Finder\\");
             if (key != null)
             {
                 // A missing value yields the "" default, which falls through to the setting.

@@ -757,8 +757,9 @@ namespace MTBGUI
 
         /// <summary>
         /// Removes the items and keeps the selection at the same index. If that index is now past
-        /// the end, the last item is selected. If the list is empty, nothing is selected. Example:
-        /// 5 items, index 4 selected, one removed: 4 remain and index 3 is selected.
+        /// the end, the last item is selected. If the list is empty, or nothing was selected,
+        /// nothing is selected. Example: 5 items, index 4 selected, one removed: 4 remain and index
+        /// 3 is selected.
         /// </summary>
         private void ClearSpecificItems(IEnumerable<IMediaItem> specificItems)
         {
@@ -770,13 +771,13 @@ namespace MTBGUI
             }
 
             ListBoxItem lbItem;
-            if (this.MediaItemFilesListBox.Items.Count - 1 >= currentIndex)
+            if (currentIndex >= 0 && this.MediaItemFilesListBox.Items.Count - 1 >= currentIndex)
             {
                 // ContainerFromItem returns null when no container has been generated for the
                 // item. In that case focus and selection are not set.
                 lbItem = (ListBoxItem)this.MediaItemFilesListBox.ItemContainerGenerator.ContainerFromItem(this.MediaItemFilesListBox.Items[currentIndex]);
             }
-            else if (this.MediaItemFilesListBox.Items.Count > 0)
+            else if (currentIndex >= 0 && this.MediaItemFilesListBox.Items.Count > 0)
             {
                 lbItem = (ListBoxItem)this.MediaItemFilesListBox.ItemContainerGenerator.ContainerFromItem(this.MediaItemFilesListBox.Items[this.MediaItemFilesListBox.Items.Count - 1]);
             }

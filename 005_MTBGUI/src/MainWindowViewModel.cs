@@ -630,10 +630,10 @@ namespace MTBGUI
                 
                 this.IsProcessing = true;
                 ProcessWorker.Instance(true).ProcessJob(jobThumbnail, new Guid("{3BC37D45-CD78-43B2-8812-3BF8DD5B81A6}"));
-                this.IsProcessing = false;              
             }
             finally
             {
+                this.IsProcessing = false;
                 if (itemDone != null)
                 {
                     jobThumbnail.JobProgress.ItemDone -= itemDone;

@@ -96,8 +96,8 @@ namespace MTBGUI
                 title = Lang._("MP3CF.MainWindow.TrialUserDidNotStartAJobTitle", "Please help!");
                 return Lang._("MP3CF.MainWindow.ErrByIdent.TrialUserDidNotStartAJobMessage", "You have not downloaded any covers yet.\r\nDid you experience any issues while using the program?\r\nPlease let us know and help us improve our software.");
             }
-            // The default text embeds the ident itself, for example "Message: Foo".
-            return Lang._("MP3CF.MainWindow.ErrByIdent.GenericMessage", "Message: " + ident);
+            // The text embeds the ident itself, for example "Message: Foo".
+            return string.Format(Lang._("MP3CF.MainWindow.ErrByIdent.GenericMessage", "Message: {0}"), ident);
         }
         #endregion Translations
     }

@@ -144,7 +144,7 @@ namespace MTBGUI.Panels.AddMediaItemsPanel
                 IsEnabled = true;
             }
 
-            if (result == true)
+            if (result == true && this._mainWindowViewModel != null)
             {
                 AshInetConnector.LogFeature(AshInetMTBFeature.AddFiles_FromFolder);
 

@@ -182,6 +182,7 @@ namespace MTBGUI.Panels.SettingsPanel
 
             SaveSettings();
 
+            AshLangManager.LanguageChanged -= AshLangManager_LanguageChanged;
             Close(true);
         }
 
@@ -198,6 +199,7 @@ namespace MTBGUI.Panels.SettingsPanel
 
             AshLangManager.CurrentLanguage = OldLanguage;
 
+            AshLangManager.LanguageChanged -= AshLangManager_LanguageChanged;
             Close(false);
         }
 
@@ -301,7 +303,7 @@ namespace MTBGUI.Panels.SettingsPanel
             // Save language settings
             Settings.Default.Language = AshLangManager.CurrentLanguage.FullID;
 
-            var regKey = Registry.CurrentUser.OpenSubKey(@"Software\Pelmerel\Pelmerel MP3 Cover Finder\", true);
+            using var regKey = Registry.CurrentUser.OpenSubKey(@"Software\Pelmerel\Pelmerel MP3 Cover Finder\", true);
             if (regKey != null)
             {
                 regKey.SetValue("langID", AshLangManager.CurrentLanguage.FullID);

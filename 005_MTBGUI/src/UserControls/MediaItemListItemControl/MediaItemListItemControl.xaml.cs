@@ -257,11 +257,10 @@ namespace MTBGUI.UserControls.MediaItemListItemControl
                     {
                         // get the picture being dragged
                         var item = DataContext as IMediaItem;
-                        if (item != null)
+                        if (item != null && item._PictureCurrent != null)
                         {
-                            // Requires _PictureCurrent to be set and to implement
-                            // IPictureProposal, otherwise this throws. The drag carries a new
-                            // proposal built from it, not the object itself.
+                            // A song without a current picture starts no drag. The drag carries
+                            // a new proposal built from it, not the object itself.
                             var picPrp = new PictureProposal(item._PictureCurrent.Type,
                                 item._PictureCurrent.PictureData, item._PictureCurrent.Source,
                                 ((IPictureProposal) item._PictureCurrent).ImageUrl);

@@ -250,12 +250,12 @@ namespace MTBGUI.UserControls.MediaItemProposalListItemControl
         }
 
         /// <summary>
-        /// Needs a left-button double-click. It sets only the picture flag and, unlike the field
-        /// handlers, copies nothing into the owner's current tag.
+        /// Needs a left-button double-click on a result with a picture. It sets only the picture
+        /// flag and, unlike the field handlers, copies nothing into the owner's current tag.
         /// </summary>
         private void UsePicture_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            if ((e.ChangedButton == MouseButton.Left) && (e.ClickCount == 2))
+            if ((e.ChangedButton == MouseButton.Left) && (e.ClickCount == 2) && ResultProposal._PictureProposal != null)
             {
                 UseNothing(ResultProposal);
                 ResultProposal._PictureProposal.UsePicture = true;

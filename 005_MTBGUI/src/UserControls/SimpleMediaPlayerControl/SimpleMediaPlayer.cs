@@ -98,7 +98,7 @@ namespace MTBGUI.UserControls.SimpleMediaPlayerControl
 				// False when the key or the value is missing.
 				var isInstalled = false;
 
-				var registryKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Active Setup\Installed Components\{6BF52A52-394A-11d3-B153-00C04F79FAA6}");
+				using var registryKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Active Setup\Installed Components\{6BF52A52-394A-11d3-B153-00C04F79FAA6}");
 				if (registryKey != null)
 				{
 					var value = registryKey.GetValue("IsInstalled");
