@@ -121,12 +121,17 @@ namespace MTB.Tests.ALDATO
                 item.AddDataIntf(new ScoreResult { ImageSource = source, ImageSize = 1000 });
             foreach (ReleaseType type in Enum.GetValues(typeof(ReleaseType)))
                 item.AddDataIntf(new ScoreRelease { Type = type });
+            var german = new ScoreRelease { Country = "DE" };
+            var american = new ScoreRelease { Country = "US" };
+            item.AddDataIntf(german);
+            item.AddDataIntf(american);
 
             Assert.Equal(ProceedingResult.Success, new WrkScorer(null).Process(new JobMediaItems(), item));
 
             var scores = item.GetDataIntfs<ScoreResult>().ToDictionary(s => s.ImageSource.Value, s => s.ScoreValue);
             Assert.Equal(0.0, scores[InfoSource.OriginalFile]);
             Assert.True(scores[InfoSource.Discogs] > scores[InfoSource.Bandcamp]);
+            Assert.True(german.ScoreValue > american.ScoreValue);
         }
     }
 }

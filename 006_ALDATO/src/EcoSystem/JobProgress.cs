@@ -46,8 +46,9 @@ namespace ALDATO.EcoSystem
 
         protected void OnPropertyChanged(string propertyName)
         {
-            if (this.propertyChanged != null)
-                this.propertyChanged(this, new PropertyChangedEventArgs(propertyName));
+            PropertyChangedEventHandler handler = this.propertyChanged;
+            if (handler != null)
+                handler(this, new PropertyChangedEventArgs(propertyName));
         }
 
         private int _itemsAll = 0;
@@ -97,7 +98,8 @@ namespace ALDATO.EcoSystem
         }
 
         /// <summary>
-        /// Runs on a timer thread, so PropertyChanged handlers fire there too. Exceptions are
+        /// Runs on a timer thread, so PropertyChanged handlers fire there too. It takes the lock of
+        /// OnItemDone, so a tick does not overwrite a freshly computed countdown. Exceptions are
         /// caught because nothing above this callback would handle them, and logging failures are
         /// swallowed as well.
         /// </summary>
@@ -106,7 +108,8 @@ namespace ALDATO.EcoSystem
             try
             {
                 var that = ((JobProgress)state);
-                that.SecondsToGo -= 1;
+                lock (that)
+                    that.SecondsToGo -= 1;
             }
             catch (Exception ex)
             {

@@ -173,9 +173,10 @@ namespace ALDATO.EcoSystem
                 // Every set raises the event and the property notifications, even when the value
                 // does not change, on whatever thread sets it.
                 myState = value;
-                if (_ProcessStateChanged != null)
+                var processStateChanged = _ProcessStateChanged;
+                if (processStateChanged != null)
                 {
-                    _ProcessStateChanged(this, new ProcessStateChangedEventArgs() { NewProcessState = myState });
+                    processStateChanged(this, new ProcessStateChangedEventArgs() { NewProcessState = myState });
                 }
                 OnPropertyChanged("IsInitialized");
                 OnPropertyChanged("IsBusy");
@@ -356,9 +357,9 @@ namespace ALDATO.EcoSystem
                 list.Add((ALDATO.Data.IDataIntfBase)_PictureOriginal);
 
                 ALDATO.Data.SerializationContext.SerializeObjects(list, memoryStream, null, null, true);
-                // The SavePrivateData result is ignored, so HasOriginalData becomes true even if
-                // the write fails.
-                SavePrivateData(PrivateFrameIdents.Backup, memoryStream.ToArray(), tagLibFile);
+                // HasOriginalData becomes true only when the backup was written.
+                if (!SavePrivateData(PrivateFrameIdents.Backup, memoryStream.ToArray(), tagLibFile))
+                    return false;
                 HasOriginalData = true;
                 return true;
                 }

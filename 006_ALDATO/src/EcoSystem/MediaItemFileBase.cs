@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using ALDATO.Data;
 using ToolBox;
 
@@ -36,7 +37,7 @@ namespace ALDATO.EcoSystem {
                 Bitmap bitmap;
                 // Any failure, such as a missing file, yields null instead of an exception.
                 try {
-                    Icon icon = Icon.ExtractAssociatedIcon(this.FilePath);
+                    using Icon icon = Icon.ExtractAssociatedIcon(this.FilePath);
                     bitmap = new Bitmap(icon.Width, icon.Height);
                     using (var g = Graphics.FromImage(bitmap)) {
                         g.Clear(Color.Transparent);
@@ -54,10 +55,10 @@ namespace ALDATO.EcoSystem {
 
         public static bool CanHandleFileFormat(string filename) {
             string ext = Path.GetExtension(filename);
-            // Substring match against the list, so partial extensions such as ".mp" or ".m" also
-            // pass; a file without an extension is rejected.
+            // Only a whole extension of the list passes, in any case; a file without an extension
+            // is rejected.
             return !String.IsNullOrWhiteSpace(ext) &&
- ".mp3, .m4a".IndexOf(ext, StringComparison.InvariantCultureIgnoreCase) >= 0;
+ ".mp3, .m4a".Split(new[] { ", " }, StringSplitOptions.None).Contains(ext, StringComparer.InvariantCultureIgnoreCase);
         }
     }
 }

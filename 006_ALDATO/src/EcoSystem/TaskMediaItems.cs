@@ -17,6 +17,7 @@ namespace ALDATO.EcoSystem
         protected override void DisposeManagedResources()
         {
             ((IDisposable)JobProgress).Dispose();
+            myTokenSource.Dispose();
         }
 
         List<IMediaItem> myMediaItems = new List<IMediaItem>();

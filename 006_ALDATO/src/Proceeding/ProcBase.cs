@@ -79,7 +79,7 @@ namespace ALDATO.Proceeding
       foreach (ITagProposal tj in al)
       {
         // but not more than TakeCovers spec'ed in job
-        if (iCount > job.Options.TakeCovers)
+        if (iCount >= job.Options.TakeCovers)
           break;
 
         IResult ri = new Result();

@@ -18,7 +18,7 @@ namespace ALDATO.Worker
         
         static Dictionary<ScoreItem, double> sp = new Dictionary<ScoreItem, double>();
         static Dictionary<ReleaseType, double> sq = new Dictionary<ReleaseType, double>();
-        static Dictionary<string, double> sr = new Dictionary<string, double>();
+        static Dictionary<string, double> sr = new Dictionary<string, double>(StringComparer.OrdinalIgnoreCase);
         static Dictionary<InfoSource, double> ss = new Dictionary<InfoSource, double>();
         #endregion
 
@@ -65,7 +65,7 @@ namespace ALDATO.Worker
             if (Enum.GetValues(typeof(ReleaseType)).Length != sq.Count)
                 throw new Exception("Not all possible values in enum ReleaseType are inserted in constructor of score calculator!");
 
-            // Country weights are keyed by plain strings, so lookups depend on exact spelling. The
+            // Country weights are keyed by country code, matched in any case ("DE" finds "de"). The
             // criterion built from this table gives 0.5 to codes that are not listed.
             sr.Add("de", 1.0);
             sr.Add("at", 0.6);

@@ -55,9 +55,9 @@ namespace ALDATO.Worker
                     string commaPart in commaParts)
             {
                 string[] subParts = commaPart.Split('=');
-                // A duplicate key makes Add throw, and a piece without "=" fails on subParts[1];
+                // A repeated key keeps its last value, and a piece without "=" gets an empty value;
                 // text after a second "=" is lost.
-                dbRes.Add(RestClient.DecodeItem(subParts[0]), RestClient.DecodeItem(subParts[1]));
+                dbRes[RestClient.DecodeItem(subParts[0])] = subParts.Length > 1 ? RestClient.DecodeItem(subParts[1]) : string.Empty;
             }
             return dbRes;
         }
@@ -74,20 +74,20 @@ namespace ALDATO.Worker
         }
 
         /// <summary>
-        /// Strict form with artist "A" and title "B" gives artist:"A" AND recording:"B"; the loose
-        /// form gives "A B".
+        /// Strict form with artist "A" and title "B" gives artist:"A" AND recording:"B", a quote in
+        /// them escaped as \"; the loose form gives "A B".
         /// </summary>
         protected virtual string BuildQueryString(string artist, string title, bool strict)
         {
             return strict
-                    ? string.Format("artist:\"{0}\" AND recording:\"{1}\"", artist, title)
+                    ? string.Format("artist:\"{0}\" AND recording:\"{1}\"", artist?.Replace("\"", "\\\""), title?.Replace("\"", "\\\""))
                     : string.Format("{0} {1}", artist, title);
         }
 
         /// <summary>
         /// Searches covers for the best tag proposals of one item and adds each downloaded image to
         /// it as a front cover proposal. Failures are logged on the item and never stop the other
-        /// tags or images.
+        /// tags or images; a cancellation of the job ends the search.
         /// </summary>
         protected void ProcessSpecial<T>(IJob job, IMediaItem mediaItem, int countTagproposals, int countWebImageInfs,
                                          bool checkLinks, InfoSource infoSource,
@@ -217,10 +217,10 @@ namespace ALDATO.Worker
                                                       imageIndex, Thread.CurrentThread.ManagedThreadId,
                                                       ToolBox.Extensions.ElapsedmsExact(swImage));
                                 }
-                                catch (Exception imageEx)
+                                catch (Exception imageEx) when (!(imageEx is OperationCanceledException))
                                 {
-                                    // Errors are recorded on the item rather than thrown, so one
-                                    // bad image does not end the loop.
+                                    // Errors other than a cancellation are recorded on the item
+                                    // rather than thrown, so one bad image does not end the loop.
                                     ALDATO.Data.Extensions.AddExceptionError(mediaItem, imageEx, null, null);
                                 }
                             });
@@ -233,7 +233,7 @@ namespace ALDATO.Worker
                                           Thread.CurrentThread.ManagedThreadId,
                                           ToolBox.Extensions.ElapsedmsExact(swTag), tsTagImages.TotalMilliseconds);
                     }
-                    catch (Exception ex)
+                    catch (Exception ex) when (!(ex is OperationCanceledException))
                     {
                         ALDATO.Data.Extensions.AddExceptionError(mediaItem, ex, null, null);
                     }
