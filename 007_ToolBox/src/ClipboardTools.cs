@@ -38,7 +38,7 @@ namespace ToolBox
             if (files != null && files.FirstOrDefault() != null)
             {
                 result = new MemoryStream();
-                System.Drawing.Bitmap image = new System.Drawing.Bitmap(files.FirstOrDefault());
+                using System.Drawing.Bitmap image = new System.Drawing.Bitmap(files.FirstOrDefault());
                 image.Save(result, System.Drawing.Imaging.ImageFormat.Jpeg);
             }
             return result;
@@ -61,7 +61,8 @@ namespace ToolBox
                         // handler must cope with load failures.
                         try
                         {
-                            if (String.Compare(GetMimeType(new System.Drawing.Bitmap(fileName)), "image/unknown", StringComparison.CurrentCultureIgnoreCase) != 0)
+                            using var bitmap = new System.Drawing.Bitmap(fileName);
+                            if (String.Compare(GetMimeType(bitmap), "image/unknown", StringComparison.CurrentCultureIgnoreCase) != 0)
                             {
                                 dragdropEffect = DragDropEffects.All;
                             }

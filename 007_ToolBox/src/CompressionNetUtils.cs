@@ -20,10 +20,9 @@ namespace ToolBox
         /// </summary>
         public static void CompressFileGZip(string inputPath, string outputPath)
         {
-            // File.OpenWrite does not truncate, so writing a shorter result over an existing file
-            // keeps its old trailing bytes.
+            // File.Create truncates, so an existing file keeps none of its old bytes.
             using (FileStream sourceFile = File.OpenRead(inputPath))
-            using (FileStream destinationFile = File.OpenWrite(outputPath))
+            using (FileStream destinationFile = File.Create(outputPath))
             using (GZipStream output = new GZipStream(destinationFile, CompressionMode.Compress))
             {
                 sourceFile.CopyTo(output);
@@ -50,10 +49,10 @@ namespace ToolBox
         /// </summary>
         public static void DeCompressFileGZip(string inputPath, string outputPath)
         {
-            // Same non-truncating open as compression: an existing longer output file keeps bytes
+            // Same truncating open as compression: an existing longer output file keeps no bytes
             // past the decompressed length.
             using (FileStream sourceFile = File.OpenRead(inputPath))
-            using (FileStream destinationFile = File.OpenWrite(outputPath))
+            using (FileStream destinationFile = File.Create(outputPath))
             using (GZipStream input = new GZipStream(sourceFile, CompressionMode.Decompress))
             {
                 input.CopyTo(destinationFile);

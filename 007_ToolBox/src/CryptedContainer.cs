@@ -66,9 +66,9 @@ namespace ToolBox
         public CryptedDictionary(byte[] key) : base(key) { }
         public CryptedDictionary(string keyFilename) : base(keyFilename) { }
 
-        public void EncryptDict(Dictionary<TKey, TValue> dictionary)
+        public byte[] EncryptDict(Dictionary<TKey, TValue> dictionary)
         {
-            this.Encrypt(Serialization.ToBinXml(dictionary));
+            return this.Encrypt(Serialization.ToBinXml(dictionary));
         }
 
         public Dictionary<TKey, TValue> DecryptDict(byte[] data)

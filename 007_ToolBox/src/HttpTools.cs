@@ -37,7 +37,7 @@ namespace ToolBox
                 using (HttpResponseMessage response = client.SendLimited(new HttpRequestMessage(HttpMethod.Get, uri), cancellationToken))
                 {
                     // Could get the response
-                    if ((response.IsSuccessStatusCode) && (response.Content.Headers.ContentType.MediaType.StartsWith("image", StringComparison.OrdinalIgnoreCase)))
+                    if ((response.IsSuccessStatusCode) && (response.Content.Headers.ContentType?.MediaType.StartsWith("image", StringComparison.OrdinalIgnoreCase) == true))
                     {
                         // Read the image binaries
                         Task<byte[]> readTask = response.Content.ReadAsByteArrayAsync();
@@ -72,18 +72,19 @@ namespace ToolBox
                 using (HttpResponseMessage response = client.SendLimited(new HttpRequestMessage(HttpMethod.Get, uri), cancellationToken))
                 {
                     // Could get the response
-                    if ((response.IsSuccessStatusCode) && (response.Content.Headers.ContentType.MediaType.StartsWith("image", StringComparison.OrdinalIgnoreCase)))
+                    if ((response.IsSuccessStatusCode) && (response.Content.Headers.ContentType?.MediaType.StartsWith("image", StringComparison.OrdinalIgnoreCase) == true))
                     {
                         // Read the image binaries
                         result = new BitmapImage();
                         // The content stream has to be assigned between BeginInit and EndInit.
                         result.BeginInit();
+                        result.CacheOption = BitmapCacheOption.OnLoad;
                         Task<Stream> readTask = response.Content.ReadAsStreamAsync();
                         readTask.Wait(cancellationToken);
                         result.StreamSource = readTask.Result;
-                        // EndInit decodes the image here, while the response and its content
-                        // stream are still open, because both are disposed as soon as this method
-                        // returns.
+                        // With OnLoad, EndInit decodes the whole image here, while the response and
+                        // its content stream are still open, because both are disposed as soon as
+                        // this method returns.
                         result.EndInit();
                         // Freezing makes the image readable from threads other than the one that
                         // created it.
@@ -113,7 +114,7 @@ namespace ToolBox
                 using (HttpResponseMessage response = client.SendLimited(new HttpRequestMessage(HttpMethod.Get, uri), cancellationToken))
                 {
                     // Could get the response
-                    if ((response.IsSuccessStatusCode) && (response.Content.Headers.ContentType.MediaType.StartsWith("image", StringComparison.OrdinalIgnoreCase)))
+                    if ((response.IsSuccessStatusCode) && (response.Content.Headers.ContentType?.MediaType.StartsWith("image", StringComparison.OrdinalIgnoreCase) == true))
                     {
                         // Read the image binaries
                         Task<byte[]> readTask = response.Content.ReadAsByteArrayAsync();
@@ -273,7 +274,7 @@ namespace ToolBox
 
                             // Check the response and content type
                             return response2.IsSuccessStatusCode
-                                && (response2.Content.Headers.ContentType.MediaType.StartsWith("image", StringComparison.OrdinalIgnoreCase));
+                                && (response2.Content.Headers.ContentType?.MediaType.StartsWith("image", StringComparison.OrdinalIgnoreCase) == true);
                         }
                     }
                     else
@@ -283,7 +284,7 @@ namespace ToolBox
 
                         // Check the response and content type
                         return response.IsSuccessStatusCode
-                            && (response.Content.Headers.ContentType.MediaType.StartsWith("image", StringComparison.OrdinalIgnoreCase));
+                            && (response.Content.Headers.ContentType?.MediaType.StartsWith("image", StringComparison.OrdinalIgnoreCase) == true);
                     }
                 }
             }
@@ -373,15 +374,15 @@ namespace ToolBox
         /// <param name="filepath">File path to complete the name</param>
         /// <param name="cancellationToken">Cancellation token</param>
         /// <param name="credential">Credential to use</param>
-        /// <returns>The local file name</returns>
+        /// <returns>The local file name, or null when the download failed</returns>
         public static string DownloadToFile(string uri, string filepath, CancellationToken cancellationToken, NetworkCredential credential = null)
         {
             // Build the result
             string result = filepath;
             if (PathEx.IsDirectory(result))
             {
-                // Get the file name from the uri
-                var name = Path.GetFileName(uri);
+                // Get the file name from the uri, without its query or fragment
+                var name = Path.GetFileName(uri?.Split('?', '#')[0]);
                 // Path.GetFileName returns null for a null uri, and in that case the directory
                 // path is kept unchanged.
                 if ((uri != null) && (name != null))
@@ -392,13 +393,18 @@ namespace ToolBox
             }
 
             // Open the local file
+            bool downloaded;
             using (FileStream target = new FileStream(result, FileMode.Create))
             {
                 // Download to the local stream
-                DownloadToStream(uri, target, cancellationToken, credential);
+                downloaded = DownloadToStream(uri, target, cancellationToken, credential);
             }
-            // The file is created even if the download fails, and the result of DownloadToStream
-            // is not checked, so a failed download leaves an empty file.
+            // A failed download leaves no file behind.
+            if (!downloaded)
+            {
+                File.Delete(result);
+                return null;
+            }
             return result;
         }
 

@@ -127,7 +127,7 @@ namespace ToolBox
                 pathInApplication = pathInApplication.Substring(1);
             }
 
-            var uri = new Uri(@"/" + assembly.GetName().Name + ";component/" + pathInApplication, UriKind.Absolute);
+            var uri = new Uri(@"pack://application:,,,/" + assembly.GetName().Name + ";component/" + pathInApplication, UriKind.Absolute);
             return new BitmapImage(uri);
         }
 

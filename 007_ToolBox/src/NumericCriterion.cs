@@ -10,6 +10,8 @@ namespace ToolBox
     public class NumericCriterion : BaseCriterion
     {
         private double rangeLength;
+        private double lower;
+        private double upper;
         private double? min;
         private double? max;
         private bool ascending;
@@ -61,28 +63,27 @@ namespace ToolBox
 
         public override void PreviewValues(IEnumerable values, IEnumerable items)
         {
+            // A bound that is set is kept; a missing one is computed from the non-null values of
+            // this call, so every call scans its own values again.
+            lower = Min ?? double.MaxValue;
+            upper = Max ?? double.MinValue;
             // если определние границ не указаны
             if (Min == null || Max == null)
             {
-                // If either bound is missing, both are recomputed from the non-null values,
-                // overwriting the one that was set. The results stay in Min and Max, so later
-                // calls keep them instead of rescanning.
-                Min = double.MaxValue;
-                Max = double.MinValue;
                 foreach (var entity in values)
                 {
                     // пустые не обрабатываем
                     if (entity != null)
                     {
                         double currentItem = ConvertValue(entity);
-                        Min = Math.Min(Min.Value, currentItem);
-                        Max = Math.Max(Max.Value, currentItem);
+                        if (Min == null) lower = Math.Min(lower, currentItem);
+                        if (Max == null) upper = Math.Max(upper, currentItem);
                     }
                 }
             }
             // With no non-null values the bounds stay reversed and this is negative, so every
             // value then scores 1.
-            rangeLength = Max.Value - Min.Value;
+            rangeLength = upper - lower;
         }
 
         public override double ScoreValue(object value, object item)
@@ -101,11 +102,11 @@ namespace ToolBox
                 {
                     // E.g. with Min 10 and Max 20, a value of 15 gives 0.5. With Ascending false,
                     // 20 gives 0 and 10 gives 1.
-                    score = (currentValue - Min.Value) / rangeLength;
+                    score = (currentValue - lower) / rangeLength;
                 }
                 else
                 {
-                    score = (Max.Value - currentValue) / rangeLength;
+                    score = (upper - currentValue) / rangeLength;
                 }
                 // Values outside fixed bounds are clamped, e.g. 25 gives 1.5, then 1.
                 score = Math.Min(1, score);

@@ -65,6 +65,17 @@ namespace MTB.Tests.Azure
         }
 
         [Fact]
+        public void TheExistsHelpersAnswerFalseForAMissingBlobOrContainer()
+        {
+            var client = CloudStorageAccount.DevelopmentStorageAccount.CreateCloudBlobClient();
+            var container = client.GetContainerReference("missing" + Guid.NewGuid().ToString("N"));
+            Assert.False(ContainerExtensions.Exists(container));
+            container.Create();
+            Assert.False(BlobExtensions.Exists(container.GetBlockBlobReference("missing")));
+            container.Delete();
+        }
+
+        [Fact]
         public void UrlInfoRowsAreFoundForTheReleasesAndTheSecondLookupComesFromTheCache()
         {
             CloudTable table = new StorageObjects("UseDevelopmentStorage=true").Table_AmazonUrlInfo();

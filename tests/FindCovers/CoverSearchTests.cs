@@ -189,6 +189,17 @@ namespace MTB.Tests.FindCovers
         }
 
         [Fact]
+        public void ADownloadIsNamedWithoutItsQueryAndAFailedOneLeavesNoFile()
+        {
+            Image("download.jpg", 100, 500);
+
+            Assert.Equal(Path.Combine(songs.Folder, "download.jpg"), HttpTools.DownloadToFile(baseUrl + "download.jpg?size=large", songs.Folder, CancellationToken.None));
+            Assert.Equal(500, new FileInfo(Path.Combine(songs.Folder, "download.jpg")).Length);
+            Assert.Null(HttpTools.DownloadToFile(baseUrl + "gone.jpg", songs.Folder, CancellationToken.None));
+            Assert.False(File.Exists(Path.Combine(songs.Folder, "gone.jpg")));
+        }
+
+        [Fact]
         public void CancellingStopsTheJob()
         {
             string release = Guid.NewGuid().ToString();

@@ -99,6 +99,11 @@ namespace MTB.Tests.ToolBox
             scorer.AddCriterion(new NumericCriterion("Size", 1.0, false) { ScoreForNullValue = 0.3 });
             scorer.CalcScores(items);
             Assert.Equal(new[] { 1.0, 0.0, 0.3 }, items.Select(i => Math.Round(i.ScoreValue, 6)));
+
+            // scored again with other values: the bounds are those of the new values
+            var others = new[] { new Image { Size = 1000 }, new Image { Size = 3000 } };
+            scorer.CalcScores(others);
+            Assert.Equal(new[] { 1.0, 0.0 }, others.Select(i => Math.Round(i.ScoreValue, 6)));
         }
 
         [Fact]

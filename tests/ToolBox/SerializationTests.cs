@@ -36,6 +36,31 @@ namespace MTB.Tests.ToolBox
         }
 
         [Fact]
+        public void AnEncryptedDictionaryDecryptsBack()
+        {
+            var keys = new CryptedDictionary<string, string>(CryptedContainer.CreateNewKey());
+            var data = keys.EncryptDict(new Dictionary<string, string> { { "Storage", "UseDevelopmentStorage=true" } });
+            Assert.Equal("UseDevelopmentStorage=true", keys.DecryptDict(data)["Storage"]);
+        }
+
+        [Fact]
+        public void GZipFilesReplaceLongerFilesWhole()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string input = Path.Combine(folder, "in"), packed = Path.Combine(folder, "in.gz"), output = Path.Combine(folder, "out");
+            File.WriteAllText(input, "short text");
+            File.WriteAllBytes(packed, new byte[4096]);
+            File.WriteAllBytes(output, new byte[4096]);
+
+            CompressionNetUtils.CompressFileGZip(input, packed);
+            CompressionNetUtils.DeCompressFileGZip(packed, output);
+
+            Assert.Equal("short text", File.ReadAllText(output));
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
         public void XmlKeepsSystemVersion()
         {
             var config = new Config { MinAppVersion = new Version(3, 1, 4, 2), Maintenance = true };

@@ -89,7 +89,7 @@ namespace ToolBox.Azure
 			Parallel.ForEach<DynamicTableEntity>(array, parallelOptions, new Action<DynamicTableEntity>(state.CopyEntity));
 			if (state.ProgressCallback != null)
 			{
-				state.ProgressCallback.Invoke(string.Format(RuntimeChecks.GetString(1151408614), state.SourceTableName, state.DestTableName, state.ReportInterval, stopwatch.ElapsedMilliseconds), 100);
+				state.ProgressCallback.Invoke(string.Format(RuntimeChecks.GetString(1151408614), state.SourceTableName, state.DestTableName, state.ProcessedCount, stopwatch.ElapsedMilliseconds), 100);
 			}
 		}
 		public static string AzureRuntimeFolder()

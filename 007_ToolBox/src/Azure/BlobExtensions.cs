@@ -20,9 +20,10 @@ namespace ToolBox.Azure
             }
             catch(Microsoft.WindowsAzure.Storage.StorageException e)
             {
-                // Only a not-found error code means the blob is absent; any other storage failure,
-                // or one with no extended error details, is rethrown to the caller.
+                // Only a not-found status (a HEAD answer carries no error details) or error code
+                // means the blob is absent; any other storage failure is rethrown to the caller.
                 if( 
+                    e.RequestInformation.HttpStatusCode == (int)System.Net.HttpStatusCode.NotFound ||
                     e.RequestInformation.ExtendedErrorInformation != null &&
                     (
                       e.RequestInformation.ExtendedErrorInformation.ErrorCode == "BlobNotFound" ||

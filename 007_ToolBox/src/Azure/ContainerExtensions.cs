@@ -16,9 +16,11 @@ namespace ToolBox.Azure
             }
             catch (Microsoft.WindowsAzure.Storage.StorageException e)
             {
-                // Only ContainerNotFound counts as absence; a missing blob code is never expected
-                // here, and anything else propagates.
+                // Only a not-found status (a HEAD answer carries no error details) or
+                // ContainerNotFound counts as absence; a missing blob code is never expected here,
+                // and anything else propagates.
                 if (
+                    e.RequestInformation.HttpStatusCode == (int)System.Net.HttpStatusCode.NotFound ||
                     e.RequestInformation.ExtendedErrorInformation != null &&
                     e.RequestInformation.ExtendedErrorInformation.ErrorCode == "ContainerNotFound"
                    )
