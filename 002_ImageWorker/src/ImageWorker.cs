@@ -146,9 +146,9 @@ namespace ImageWorker
         /// <returns></returns>
         public static ImageEncoderFormat ImageEncoderFormatFromFileName(string fileName)
         {
-            var ext = System.IO.Path.GetExtension(fileName);
-            // Unknown or missing extensions fall back to Jpg. The check is case-sensitive, so
-            // ".JPG" and ".PNG" also fall back to Jpg.
+            var ext = System.IO.Path.GetExtension(fileName)?.ToLowerInvariant();
+            // Unknown or missing extensions fall back to Jpg. The check ignores case, so ".PNG" is
+            // Png.
             var result = ImageEncoderFormat.Jpg;
             if (ext == ".jpg" || ext == ".jpeg")
             {
@@ -200,7 +200,7 @@ namespace ImageWorker
                         encoder = new TiffBitmapEncoder();
                         break;
                     default:
-                        // This is caught below and only logged, so the caller sees no exception.
+                        // This is logged below and rethrown, as every failure to save is.
                         throw new ArgumentOutOfRangeException("format");
                 }
 
@@ -216,6 +216,7 @@ namespace ImageWorker
             catch (Exception ex)
             {
                 Log<ImageWorkerLog>.LogException(ex, "Ex while saving Image", System.Diagnostics.TraceEventType.Error);
+                throw;
             }
         }
 
