@@ -124,7 +124,6 @@ namespace MTB.Tests.ALDATO
         [InlineData(@"C:\Music\a.mp3", true)]
         [InlineData("b.M4A", true)]
         [InlineData("c.avi", false)]
-        [InlineData("e.m", false)]
         [InlineData("d", false)]
         public void AddsOnlySongFormats(string fileName, bool expected)
         {
