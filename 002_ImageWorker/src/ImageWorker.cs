@@ -121,8 +121,8 @@ namespace ImageWorker
                 // Pixel size is kept by giving the same pixels a new DPI. A 300 DIP wide image at
                 // 192 dpi is 600 pixels, and re-labelled at 96 dpi it becomes 600 DIP wide. A DPI
                 // of 0 is treated as 96, so the size stays as stored.
-                int width = Convert.ToInt32((double)bitmap.Width * ((bitmap.DpiX==0) ? 96 : bitmap.DpiX) / (double)dpiX);
-                int height = Convert.ToInt32((double)bitmap.Height * ((bitmap.DpiY==0) ? 96 : bitmap.DpiY) / (double)dpiY);
+                int width = Convert.ToInt32(bitmap.Width * ((bitmap.DpiX==0) ? 96 : bitmap.DpiX) / dpiX);
+                int height = Convert.ToInt32(bitmap.Height * ((bitmap.DpiY==0) ? 96 : bitmap.DpiY) / dpiY);
                 newBitmapSource = BitmapSource.Create(width, height, dpiX, dpiY,
                    System.Windows.Media.PixelFormats.Bgra32, null, pixels, stride);
             }
