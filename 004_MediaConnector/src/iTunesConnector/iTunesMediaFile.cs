@@ -80,9 +80,9 @@ namespace MediaConnector.iTunesConnector
             tagProposal.Genre = track is not null ? track.Genre : null;
             tagProposal.Title = track is not null ? track.Name : null;
             // Convert.ToUInt32 throws on negative values; 0 is used when the track is null.
-            tagProposal.TrackCount = (uint?)(track is not null ? Convert.ToUInt32(track.TrackCount) : 0);
-            tagProposal.TrackNum = (uint?)(track is not null ? Convert.ToUInt32(track.TrackNumber) : 0);
-            tagProposal.Year = (uint?)(track is not null ? Convert.ToUInt32(track.Year) : 0);
+            tagProposal.TrackCount = track is not null ? Convert.ToUInt32(track.TrackCount) : 0;
+            tagProposal.TrackNum = track is not null ? Convert.ToUInt32(track.TrackNumber) : 0;
+            tagProposal.Year = track is not null ? Convert.ToUInt32(track.Year) : 0;
             tagProposal.Source = InfoSource.OriginalFile;
         }
 
