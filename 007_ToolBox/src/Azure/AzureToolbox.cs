@@ -16,13 +16,12 @@ namespace ToolBox.Azure
 		public static string BuildContainerName(string name)
 		{
 			string result = name.ToLowerInvariant();
-			string source = result;
 			// Leading characters are dropped up to the first letter or digit, so the name never
 			// starts with '-'.
-			IEnumerable<char> source2 = source.SkipWhile(IsNotLetterOrDigit);
+			IEnumerable<char> trimmed = result.SkipWhile(IsNotLetterOrDigit);
 			// Only letters, digits and '-' are kept, capped at 63 characters, so "My_Table-1!"
 			// becomes "mytable-1".
-			result = new string(source2.Where(IsContainerNameChar).Take(63).ToArray<char>());
+			result = new string(trimmed.Where(IsContainerNameChar).Take(63).ToArray());
 			// Short results are padded with '0' to at least 3 characters: "--A" becomes "a00", and
 			// "" becomes "000".
 			while (result.Length < 3)
@@ -33,7 +32,7 @@ namespace ToolBox.Azure
 		}
 		public static void CopyTableData(string srcConnStr, string srcTableName, string destConnStr, string destTableName = null, Action<string, int> progressCB = null, int? MaxCount = null)
 		{
-			AzureToolbox.CopyState state = new AzureToolbox.CopyState();
+			CopyState state = new CopyState();
 			state.SourceTableName = srcTableName;
 			state.DestTableName = destTableName;
 			state.ProgressCallback = progressCB;
@@ -41,12 +40,12 @@ namespace ToolBox.Azure
 			{
 				state.DestTableName = state.SourceTableName;
 			}
-			CloudStorageAccount cloudStorageAccount = CloudStorageAccount.Parse(srcConnStr);
-			CloudStorageAccount cloudStorageAccount2 = CloudStorageAccount.Parse(destConnStr);
-			CloudTable cloudTable = cloudStorageAccount.CreateCloudTableClient().GetTableReference(state.SourceTableName);
+			CloudStorageAccount sourceAccount = CloudStorageAccount.Parse(srcConnStr);
+			CloudStorageAccount destAccount = CloudStorageAccount.Parse(destConnStr);
+			CloudTable sourceTable = sourceAccount.CreateCloudTableClient().GetTableReference(state.SourceTableName);
 			// The source table is created if it is missing, so a missing table is copied as empty.
-			cloudTable.CreateIfNotExists(null, null);
-			state.DestTable = cloudStorageAccount2.CreateCloudTableClient().GetTableReference(state.DestTableName);
+			sourceTable.CreateIfNotExists(null, null);
+			state.DestTable = destAccount.CreateCloudTableClient().GetTableReference(state.DestTableName);
 			state.DestTable.CreateIfNotExists(null, null);
 			if (state.ProgressCallback != null)
 			{
@@ -59,13 +58,13 @@ namespace ToolBox.Azure
 				tableQuery = tableQuery.Take(MaxCount);
 			}
 			// The whole source is read into memory before any row is copied.
-			DynamicTableEntity[] array = cloudTable.ExecuteQuery(tableQuery, null, null).ToArray<DynamicTableEntity>();
+			DynamicTableEntity[] entities = sourceTable.ExecuteQuery(tableQuery, null, null).ToArray<DynamicTableEntity>();
 			if (MaxCount.HasValue)
 			{
 				// Trims again, so no more than MaxCount entities are ever copied.
-				array = array.Take(MaxCount.Value).ToArray<DynamicTableEntity>();
+				entities = entities.Take(MaxCount.Value).ToArray<DynamicTableEntity>();
 			}
-			state.TotalCount = array.Length;
+			state.TotalCount = entities.Length;
 			if (state.ProgressCallback != null)
 			{
 				state.ProgressCallback.Invoke(string.Format(RuntimeChecks.GetString(1151408559), state.SourceTableName, state.DestTableName, state.TotalCount, stopwatch.ElapsedMilliseconds), 0);
@@ -82,11 +81,10 @@ namespace ToolBox.Azure
 			state.ProcessedCount = 0;
 			state.SyncLock = new object();
 			stopwatch.Restart();
-			ParallelOptions newOptions = new ParallelOptions();
+			ParallelOptions parallelOptions = new ParallelOptions();
 			// At most 50 entity copies run at once.
-			newOptions.MaxDegreeOfParallelism = 50;
-			ParallelOptions parallelOptions = newOptions;
-			Parallel.ForEach<DynamicTableEntity>(array, parallelOptions, new Action<DynamicTableEntity>(state.CopyEntity));
+			parallelOptions.MaxDegreeOfParallelism = 50;
+			Parallel.ForEach(entities, parallelOptions, state.CopyEntity);
 			if (state.ProgressCallback != null)
 			{
 				state.ProgressCallback.Invoke(string.Format(RuntimeChecks.GetString(1151408614), state.SourceTableName, state.DestTableName, state.ProcessedCount, stopwatch.ElapsedMilliseconds), 100);
@@ -102,7 +100,7 @@ namespace ToolBox.Azure
 		}
 		public static Task<TableQuerySegment<TElement>> ExecuteQuerySegmentedAsync<TElement>(this CloudTable tbl, TableQuery<TElement> query, TableContinuationToken continuationToken, TableRequestOptions opt, OperationContext ctx, CancellationToken token) where TElement : ITableEntity, new()
 		{
-			AzureToolbox.SegmentState<TElement> state = new AzureToolbox.SegmentState<TElement>();
+			SegmentState<TElement> state = new SegmentState<TElement>();
 			state.Table = tbl;
 			ICancellableAsyncResult result = null;
 			// The shorter overload is used only when both options and context are null.
@@ -115,8 +113,8 @@ namespace ToolBox.Azure
 				result = state.Table.BeginExecuteQuerySegmented<TElement>(query, continuationToken, opt, ctx, null, null);
 			}
 			// If the token is already cancelled, the request is cancelled at once.
-			state.CancelRegistration = token.Register(new Action(result.Cancel));
-			return Task.Factory.FromAsync<TableQuerySegment<TElement>>(result, new Func<IAsyncResult, TableQuerySegment<TElement>>(state.EndSegment));
+			state.CancelRegistration = token.Register(result.Cancel);
+			return Task.Factory.FromAsync(result, state.EndSegment);
 		}
 		public static IEnumerable<T> ExecuteQuerySegmentedAsyncWait<T>(this CloudTable tbl, TableQuery<T> query, CancellationToken cancelToken) where T : ITableEntity, new()
 		{
@@ -135,10 +133,10 @@ namespace ToolBox.Azure
 			{
 				blob.DownloadToStream(memoryStream, null, null, null);
 				long elapsedMilliseconds = stopwatch.ElapsedMilliseconds;
-				speed = (double)(memoryStream.Length * 8L);
+				speed = memoryStream.Length * 8L;
 				// Bits per millisecond divided by 1000 gives megabits per second, e.g. 2,000,000
 				// bytes in 1000 ms is 16, which rates 3 because the test is strictly greater.
-				speed = speed / (double)elapsedMilliseconds / 1000.0;
+				speed = speed / elapsedMilliseconds / 1000.0;
 				if (speed > 16.0)
 				{
 					result = 4;
@@ -175,13 +173,13 @@ namespace ToolBox.Azure
 			}
 			return result;
 		}
-		private static bool IsNotLetterOrDigit(char e)
+		private static bool IsNotLetterOrDigit(char c)
 		{
-			return !char.IsLetter(e) && !char.IsDigit(e);
+			return !char.IsLetter(c) && !char.IsDigit(c);
 		}
-		private static bool IsContainerNameChar(char e)
+		private static bool IsContainerNameChar(char c)
 		{
-			return char.IsLetter(e) || char.IsDigit(e) || e == '-';
+			return char.IsLetter(c) || char.IsDigit(c) || c == '-';
 		}
 		private sealed partial class CopyState
 		{
@@ -207,12 +205,12 @@ namespace ToolBox.Azure
 
 			public CloudTable Table;
 
-			public TableQuerySegment<TElement> EndSegment(IAsyncResult e)
+			public TableQuerySegment<TElement> EndSegment(IAsyncResult asyncResult)
 			{
 				// The cancel registration is released once the segment completes, so a later
 				// cancel no longer reaches a finished request.
 				this.CancelRegistration.Dispose();
-				return this.Table.EndExecuteQuerySegmented<TElement>(e);
+				return this.Table.EndExecuteQuerySegmented<TElement>(asyncResult);
 			}
 		}
 	}
