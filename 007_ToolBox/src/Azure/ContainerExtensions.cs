@@ -33,7 +33,7 @@ namespace ToolBox.Azure
                 }
             }
         }
-        public static void UploadByteArrayFromBlob(this CloudBlobContainer container, byte[] data, string blobName)
+        public static void UploadByteArrayToBlob(this CloudBlobContainer container, byte[] data, string blobName)
         {
             // Always resolves a block blob reference, so these helpers assume blobs under the name
             // are block blobs.
@@ -41,7 +41,7 @@ namespace ToolBox.Azure
             blob.UploadByteArray(data);
         }
 
-        public static byte[] DownloadByteArrayToBlob(this CloudBlobContainer container, string blobName)
+        public static byte[] DownloadByteArrayFromBlob(this CloudBlobContainer container, string blobName)
         {
             var blob = container.GetBlockBlobReference(blobName);
             return blob.DownloadByteArray();
@@ -53,7 +53,7 @@ namespace ToolBox.Azure
         /// </summary>
         public static void SerializeObjectToBlob(this CloudBlobContainer container, Object data, string blobName)
         {
-            container.UploadByteArrayFromBlob(Serialization.ToJson(data), blobName);
+            container.UploadByteArrayToBlob(Serialization.ToJson(data), blobName);
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace ToolBox.Azure
         /// </summary>
         public static T DeserializeObjectFromBlob<T>(this CloudBlobContainer container, string blobName)
         {
-            return Serialization.FromJson<T>(container.DownloadByteArrayToBlob(blobName));
+            return Serialization.FromJson<T>(container.DownloadByteArrayFromBlob(blobName));
         }
         #endregion
     }
