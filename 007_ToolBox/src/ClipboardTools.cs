@@ -13,9 +13,9 @@ namespace ToolBox
         /// MIME type. Returns "image/unknown" when none matches, and the drag check compares
         /// against that string.
         /// </summary>
-        public static string GetMimeType(System.Drawing.Image i)
+        public static string GetMimeType(System.Drawing.Image image)
         {
-            Guid id = i.RawFormat.Guid;
+            Guid id = image.RawFormat.Guid;
             foreach (var codec in System.Drawing.Imaging.ImageCodecInfo.GetImageDecoders())
             {
                 if (codec.FormatID == id)

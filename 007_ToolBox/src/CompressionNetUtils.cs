@@ -66,9 +66,9 @@ namespace ToolBox
         {
             using (MemoryStream sourceMem = new MemoryStream(data))
             using (MemoryStream destinationMem = new MemoryStream())
-            using (GZipStream output = new GZipStream(sourceMem, CompressionMode.Decompress))
+            using (GZipStream input = new GZipStream(sourceMem, CompressionMode.Decompress))
             {
-                output.CopyTo(destinationMem);
+                input.CopyTo(destinationMem);
                 return destinationMem.ToArray();
             }
         }

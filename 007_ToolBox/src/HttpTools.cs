@@ -318,7 +318,7 @@ namespace ToolBox
         public static Task<HttpResponseMessage> SendLimitedAsync(this HttpClient client, HttpRequestMessage request, CancellationToken cancellationToken)
         {
             // Start a limited connection
-            object references = ConnectionLimiterDispatcher.StartConnection(cancellationToken);
+            object connection = ConnectionLimiterDispatcher.StartConnection(cancellationToken);
 
             // Wait for response so that we can stop the connection count
             // The connection will probably be closed before the content is fully
@@ -343,7 +343,7 @@ namespace ToolBox
             {
                 // This runs on every path, so each StartConnection is matched by exactly one
                 // StopConnection.
-                ConnectionLimiterDispatcher.StopConnection(references, size);
+                ConnectionLimiterDispatcher.StopConnection(connection, size);
             }
 
             // Return the task

@@ -131,7 +131,7 @@ namespace ToolBox
             return new BitmapImage(uri);
         }
 
-        static HashSet<string> imageTools_validImageFileExtensions;
+        static HashSet<string> validImageFileExtensions;
 
         public static bool HasFileValidImageExtension(string filename)
         {
@@ -140,14 +140,14 @@ namespace ToolBox
                 return false;
             }
             // The extension set is built once, on first use, and kept for the life of the process.
-            if (imageTools_validImageFileExtensions == null)
+            if (validImageFileExtensions == null)
             {
-                imageTools_validImageFileExtensions = new HashSet<string>(ValidImageFileExtensions());
+                validImageFileExtensions = new HashSet<string>(ValidImageFileExtensions());
             }
             // GetExtension includes the dot, e.g. "photo.JPG" gives ".jpg". A name without an
             // extension gives "", which is not in the set.
             var ext = Path.GetExtension(filename).ToLowerInvariant();
-           return imageTools_validImageFileExtensions.Contains(ext, StringComparer.InvariantCultureIgnoreCase);
+           return validImageFileExtensions.Contains(ext, StringComparer.InvariantCultureIgnoreCase);
          
         }
 
