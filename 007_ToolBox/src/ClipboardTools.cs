@@ -97,7 +97,6 @@ namespace ToolBox
             MemoryStream imageMemoryStream = new MemoryStream();
             if (ClipboardTools.ClipboardContainsImage())
             {
-                imageMemoryStream = new MemoryStream();
                 var encoder = new JpegBitmapEncoder();
                 encoder.Frames.Add(BitmapFrame.Create(Clipboard.GetImage()));
                 encoder.Save(imageMemoryStream);

@@ -58,11 +58,11 @@ namespace ToolBox.Azure
 				tableQuery = tableQuery.Take(MaxCount);
 			}
 			// The whole source is read into memory before any row is copied.
-			DynamicTableEntity[] entities = sourceTable.ExecuteQuery(tableQuery, null, null).ToArray<DynamicTableEntity>();
+			DynamicTableEntity[] entities = sourceTable.ExecuteQuery(tableQuery, null, null).ToArray();
 			if (MaxCount.HasValue)
 			{
 				// Trims again, so no more than MaxCount entities are ever copied.
-				entities = entities.Take(MaxCount.Value).ToArray<DynamicTableEntity>();
+				entities = entities.Take(MaxCount.Value).ToArray();
 			}
 			state.TotalCount = entities.Length;
 			if (state.ProgressCallback != null)
