@@ -28,11 +28,6 @@ namespace MTBGUI.UserControls.MediaItemListItemControl
     /// </summary>
     public partial class MediaItemListItemControl : UserControl, INotifyPropertyChanged
     {
-        /// <summary>
-        /// Feature id reported to AshInetConnector on each cover export.
-        /// </summary>
-        private const AshInetMTBFeature ExportCoverFeature = (AshInetMTBFeature) 44;
-
         #region Constructors
 
         public MediaItemListItemControl()
@@ -170,8 +165,8 @@ namespace MTBGUI.UserControls.MediaItemListItemControl
                     var files = (string[]) e.Data.GetData(DataFormats.FileDrop);
                     // Only the first dropped file is considered, and only its extension is checked
                     // before the picture is read.
-                    string inetFile = files.FirstOrDefault();
-                    if (ImageTools.HasFileValidImageExtension(inetFile))
+                    string droppedFile = files.FirstOrDefault();
+                    if (ImageTools.HasFileValidImageExtension(droppedFile))
                     {
                         var ms = ClipboardTools.GetPictureFromDrop(sender, e);
                         if (ms != null)
@@ -263,7 +258,7 @@ namespace MTBGUI.UserControls.MediaItemListItemControl
                             // a new proposal built from it, not the object itself.
                             var picPrp = new PictureProposal(item._PictureCurrent.Type,
                                 item._PictureCurrent.PictureData, item._PictureCurrent.Source,
-                                ((IPictureProposal) item._PictureCurrent).ImageUrl);
+                                item._PictureCurrent.ImageUrl);
                             // DoDragDrop blocks until the drop ends; targets receive the proposal
                             // through Drop handlers such as the one above.
                             DragDrop.DoDragDrop((DependencyObject) sender, picPrp, DragDropEffects.Copy);
@@ -292,7 +287,7 @@ namespace MTBGUI.UserControls.MediaItemListItemControl
                     // suggestion is only a default.
                     ImageWorker.ImageWorker.SaveImageAs(item._PictureCurrent.PictureData, ImageWorker.ImageWorker.ImageEncoderFormatFromFileName(saveFileDlg.FileName), saveFileDlg.FileName);
                     // Reported only after a confirmed export that was written without throwing.
-                    AshInetConnector.LogFeature(ExportCoverFeature);
+                    AshInetConnector.LogFeature(AshInetMTBFeature.Save_Cover_To_File);
                 }
             }
         }
