@@ -241,10 +241,10 @@ namespace MTBGUI.Panels.AddMediaItemsPanel
 
         private void AddFromFileButtonClick(object sender, RoutedEventArgs e)
         {
-            var tArtistTitle = Lang.@_("MP3CF.MainWindow.OpenFilesTitle", "Open files");
-            var tFiles = Lang.@_("MP3CF.MainWindow.Files", "files");
-            var tAllFiles = Lang.@_("MP3CF.MainWindow.AllFiles", "All files");
-            var tSupportedMediaFiles = Lang.@_("MP3CF.MainWindow.SupportedMediaFiles", "Supported media files");
+            var tArtistTitle = Lang._("MP3CF.MainWindow.OpenFilesTitle", "Open files");
+            var tFiles = Lang._("MP3CF.MainWindow.Files", "files");
+            var tAllFiles = Lang._("MP3CF.MainWindow.AllFiles", "All files");
+            var tSupportedMediaFiles = Lang._("MP3CF.MainWindow.SupportedMediaFiles", "Supported media files");
 
             var openFileDialog = new System.Windows.Forms.OpenFileDialog
             {
@@ -315,8 +315,8 @@ namespace MTBGUI.Panels.AddMediaItemsPanel
                 // items. Answering no keeps the current songs and adds the saved ones to them.
                 if (filenames.Any() && this._mainWindowViewModel.MediaItems.Any())
                 {
-                    var tTitle = Lang.@_("MP3CF.MainWindow.ClearMediaItemsListTitle", "Security query");
-                    var tMessage = Lang.@_("MP3CF.MainWindow.ClearMediaItemsListMessage", "You still have other songs in your list.\r\nClear the list of songs?");
+                    var tTitle = Lang._("MP3CF.MainWindow.ClearMediaItemsListTitle", "Security query");
+                    var tMessage = Lang._("MP3CF.MainWindow.ClearMediaItemsListMessage", "You still have other songs in your list.\r\nClear the list of songs?");
                     var messageBoxPanel = new MessageBoxPanel(_owner,
                                                           new MessageBoxDialogOptions
                                                           {

@@ -68,7 +68,7 @@ namespace MTBGUI.Panels.AddMediaItemsPanel.AddItunesItemsPanel
 			if (mediaItems == null || _mainWindowViewModel == null)
 				return;
 
-			string description = Lang.@_("MP3CF.AddItunesItemsPanel.LoadingSongInfo", "Loading song info...");
+			string description = Lang._("MP3CF.AddItunesItemsPanel.LoadingSongInfo", "Loading song info...");
 		    Action<WaitDialogInfo> work = waitDialogInfo =>
 		    {
                 #region Get normal mediaItems from iTunes
@@ -121,8 +121,8 @@ namespace MTBGUI.Panels.AddMediaItemsPanel.AddItunesItemsPanel
 					    DialogType = MessageBoxDialogType.Information,
 					    IsCancelButtonVisible = false,
 					    IsOkButtonVisible = true,
-					    Title = Lang.@_("MP3CF.MP3CF.AddItunesItemsPanel.AddItemsCloudTitle", "Information"),
-					    Message = String.Format(Lang.@_("MP3CF.MP3CF.AddItunesItemsPanel.AddItemsCloudMessage", "To add songs from iCloud, please download them through iTunes to your harddisk first.\r\n\r\nThe songs are ({0} total):\r\n{1}"), cloudItems.Count().ToString(), songNames)
+					    Title = Lang._("MP3CF.MP3CF.AddItunesItemsPanel.AddItemsCloudTitle", "Information"),
+					    Message = String.Format(Lang._("MP3CF.MP3CF.AddItunesItemsPanel.AddItemsCloudMessage", "To add songs from iCloud, please download them through iTunes to your harddisk first.\r\n\r\nThe songs are ({0} total):\r\n{1}"), cloudItems.Count().ToString(), songNames)
 					});
 					mbw.ShowDialog();
 				}
@@ -221,7 +221,7 @@ namespace MTBGUI.Panels.AddMediaItemsPanel.AddItunesItemsPanel
 
         public void FillContainers()
         {
-            var containers = WaitPanel.WaitPanel.ShowWorkAndWait(Lang.@_("MP3CF.AddItunesItemsPanel.LoadingItunes", "Loading iTunes data..."),
+            var containers = WaitPanel.WaitPanel.ShowWorkAndWait(Lang._("MP3CF.AddItunesItemsPanel.LoadingItunes", "Loading iTunes data..."),
                                                                        info =>
                                                                        ITunesConnector.GetMediaItemContainersFilled(d => info.Progress.Report(d))
                                                                  );

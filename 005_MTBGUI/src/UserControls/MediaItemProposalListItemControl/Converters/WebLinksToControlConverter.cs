@@ -88,7 +88,7 @@ namespace MTBGUI.UserControls.MediaItemProposalListItemControl.Converters
                         };
                         var toolTipTextBlock = new TextBlock() {
                             Text =
-                                Lang.@_(
+                                Lang._(
                                     "MP3CF.MediaItemProposalListItemControl.OpenWebsite",
                                     "Click to open website of this cover")
                         };
