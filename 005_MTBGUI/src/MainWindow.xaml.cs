@@ -1415,14 +1415,14 @@ namespace MTBGUI
 
         private void PopupButtonLeftClick(object sender, RoutedEventArgs e)
         {
-            Button socketsButton = (Button)sender;
-            ContextMenu cm = socketsButton.ContextMenu;
+            Button button = (Button)sender;
+            ContextMenu cm = button.ContextMenu;
             if (cm != null)
             {
                 // Opens the button's own context menu just below its bottom edge on a left click.
                 cm.Placement = PlacementMode.Relative;
-                cm.PlacementTarget = socketsButton;
-                cm.PlacementRectangle = new Rect(0, socketsButton.ActualHeight, 0, 0);
+                cm.PlacementTarget = button;
+                cm.PlacementRectangle = new Rect(0, button.ActualHeight, 0, 0);
                 cm.IsOpen = true;
             }
         }
@@ -1539,15 +1539,15 @@ namespace MTBGUI
             if (this.MainWindowVM.CurrentSelectedMediaItems.Count > 1)
             {
                 //Apply to all 
-                var titleText2 = Lang._("MP3CF.MainWindow.SaveProposalMultipleHeader", "Security notification");
-                var messageText2 = Lang._("MP3CF.MainWindow.SaveProposalMultipleMessage", "The selected proposal will now be applied to {0} items...");
+                var titleText = Lang._("MP3CF.MainWindow.SaveProposalMultipleHeader", "Security notification");
+                var messageText = Lang._("MP3CF.MainWindow.SaveProposalMultipleMessage", "The selected proposal will now be applied to {0} items...");
                 var messageBox = new MessageBoxPanel(this, new MessageBoxDialogOptions
                 {
                     DialogType = MessageBoxDialogType.Information,
                     IsCancelButtonVisible = true,
                     IsOkButtonVisible = true,
-                    Title = titleText2,
-                    Message = string.Format(messageText2, this.MainWindowVM.CurrentSelectedMediaItems.Count)
+                    Title = titleText,
+                    Message = string.Format(messageText, this.MainWindowVM.CurrentSelectedMediaItems.Count)
                 });
                 if (messageBox.ShowDialog())
                 {

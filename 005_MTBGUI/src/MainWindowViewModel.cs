@@ -534,8 +534,8 @@ namespace MTBGUI
         public IEnumerable<IMediaItem> AddMediaFileFromFileNames(IEnumerable<string> fileNames, TooMuchMediaItemsToAddEventHandler TooMuchItemsHandler, IProgress<object> progress)
         {
             // The format filter runs before the access check, so only supported files are opened.
-            var FileNames = CheckMediaFileNamePermissions(fileNames.Where(fileName => MediaItemFileBase.CanHandleFileFormat(fileName)));
-            var mediaItems = FileNames.Select(fileName => new MediaItemFile(fileName)).ToList<IMediaItem>();
+            var accessibleFileNames = CheckMediaFileNamePermissions(fileNames.Where(fileName => MediaItemFileBase.CanHandleFileFormat(fileName)));
+            var mediaItems = accessibleFileNames.Select(fileName => new MediaItemFile(fileName)).ToList<IMediaItem>();
 
             long cnt = 0;
             // Only the first MaxMediaItemsCount items read their media infos; the full list,
@@ -554,10 +554,10 @@ namespace MTBGUI
             Parallel.ForEach(toWork, new ParallelOptions { MaxDegreeOfParallelism = 4 }, mediaItem =>
             {
                 mediaItem.ReadMediaInfos();
-                var mynew = Interlocked.Increment(ref cnt);
-                if (mynew % 7 == 0 && progress != null)
+                var itemsRead = Interlocked.Increment(ref cnt);
+                if (itemsRead % 7 == 0 && progress != null)
                 {
-                    progress.Report(Convert.ToDouble(mynew) / countAll);
+                    progress.Report(Convert.ToDouble(itemsRead) / countAll);
                 }
             });
 
@@ -596,19 +596,19 @@ namespace MTBGUI
                               ? mediaItems.Take(MaxFilesPerRun)
                               : mediaItems;
 
-            var jobThumbnail = new JobMediaItems();
+            var job = new JobMediaItems();
 
             if (itemDone != null)
             {
-                jobThumbnail.JobProgress.ItemDone += itemDone;
+                job.JobProgress.ItemDone += itemDone;
             }
 
             try
             {
                 // Assigned before Clear so bindings on JobProgress see the reset.
-                this.JobProgress = jobThumbnail.JobProgress;
+                this.JobProgress = job.JobProgress;
                 this.JobProgress.Clear();
-                this.currentJob = jobThumbnail;
+                this.currentJob = job;
                 try
                 {
                     // Touching the worker first surfaces a FaultException before any item is
@@ -625,21 +625,21 @@ namespace MTBGUI
                 
                 foreach (var mediaItem in itemsToWork)
                 {
-                    jobThumbnail.AddMediaItem(mediaItem);
+                    job.AddMediaItem(mediaItem);
                 }
                 
                 this.IsProcessing = true;
-                ProcessWorker.Instance(true).ProcessJob(jobThumbnail, new Guid("{3BC37D45-CD78-43B2-8812-3BF8DD5B81A6}"));
+                ProcessWorker.Instance(true).ProcessJob(job, new Guid("{3BC37D45-CD78-43B2-8812-3BF8DD5B81A6}"));
             }
             finally
             {
                 this.IsProcessing = false;
                 if (itemDone != null)
                 {
-                    jobThumbnail.JobProgress.ItemDone -= itemDone;
+                    job.JobProgress.ItemDone -= itemDone;
                 }
                 this.JobProgress = null;
-                jobThumbnail.Dispose();
+                job.Dispose();
             }
         }
 

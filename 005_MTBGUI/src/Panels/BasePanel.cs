@@ -160,11 +160,11 @@ namespace MTBGUI.Panels
 
             DispatcherFrame frame = new DispatcherFrame();
 
-            WaitDialogInfo state2 = new WaitDialogInfo() { CancellationToken = cancellationToken, Progress = this, State = state };
+            WaitDialogInfo waitDialogInfo = new WaitDialogInfo() { CancellationToken = cancellationToken, Progress = this, State = state };
 
             // ContinueWith without options runs in every end state, including an already cancelled
             // token that skips the worker, so the frame always ends.
-            var task = Task.Factory.StartNew((o) => { worker((WaitDialogInfo)o); }, state2, cancellationToken).ContinueCollectError().
+            var task = Task.Factory.StartNew((o) => { worker((WaitDialogInfo)o); }, waitDialogInfo, cancellationToken).ContinueCollectError().
                 ContinueWith((t) =>
                 {
                     frame.Continue = false;
@@ -180,9 +180,9 @@ namespace MTBGUI.Panels
 
             DispatcherFrame frame = new DispatcherFrame();
 
-            WaitDialogInfo state2 = new WaitDialogInfo() { CancellationToken = cancellationToken, Progress = this, State = state };
+            WaitDialogInfo waitDialogInfo = new WaitDialogInfo() { CancellationToken = cancellationToken, Progress = this, State = state };
 
-            var taskCheck = Task.Factory.StartNew<TResult>((o) => { return worker((WaitDialogInfo)o); }, state2, cancellationToken).ContinueCollectError<TResult>().
+            var taskCheck = Task.Factory.StartNew<TResult>((o) => { return worker((WaitDialogInfo)o); }, waitDialogInfo, cancellationToken).ContinueCollectError<TResult>().
                 ContinueWith<TResult>((task) =>
                 {
                     // Ending the frame before reading Result matters, because Result throws when

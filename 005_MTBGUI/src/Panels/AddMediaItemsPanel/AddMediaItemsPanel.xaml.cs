@@ -241,7 +241,7 @@ namespace MTBGUI.Panels.AddMediaItemsPanel
 
         private void AddFromFileButtonClick(object sender, RoutedEventArgs e)
         {
-            var tArtistTitle = Lang._("MP3CF.MainWindow.OpenFilesTitle", "Open files");
+            var tTitle = Lang._("MP3CF.MainWindow.OpenFilesTitle", "Open files");
             var tFiles = Lang._("MP3CF.MainWindow.Files", "files");
             var tAllFiles = Lang._("MP3CF.MainWindow.AllFiles", "All files");
             var tSupportedMediaFiles = Lang._("MP3CF.MainWindow.SupportedMediaFiles", "Supported media files");
@@ -251,7 +251,7 @@ namespace MTBGUI.Panels.AddMediaItemsPanel
                 InitialDirectory = Properties.Settings.Default.LastPath,
                 Filter = string.Format("{0}|*.mp3;*.m4a|mp3 {1} (*.mp3)|*.mp3|m4a {1} (*.m4a)|*.m4a |{2} (*.*)|*.*", tSupportedMediaFiles, tFiles, tAllFiles),
                 Multiselect = true,
-                Title = tArtistTitle,
+                Title = tTitle,
                 CheckFileExists = true,
                 CheckPathExists = true
             };
