@@ -50,9 +50,8 @@ namespace MTBGUI.Panels.BusyPanel
         {
             Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Send, new Action(() =>
             {
-                var hasResults = mediaItem.Results.Any();
                 // Items without results never appear in the flow.
-                if (hasResults)
+                if (mediaItem.Results.Any())
                 {
                     // At most 7 are kept before the add, so at most 8 are shown, and the oldest
                     // are dropped first.

@@ -60,16 +60,13 @@ namespace MTBGUI.Panels.MessageBoxPanel
           {
             button.Style = this.FindResource("DialogButtonStyle") as Style;
           }
-          // Copy needed: under C# 4 the foreach variable is shared, so every handler would
-          // otherwise see the last button.
-          var button1 = b;
           button.Click += (sender, args) =>
                           {
                             // A button without an action does nothing when clicked, and the panel
                             // stays open.
-                            if (button1.ButtonAction != null)
+                            if (b.ButtonAction != null)
                             {
-                              button1.ButtonAction(args, this);
+                              b.ButtonAction(args, this);
                             }
                           };
           ButtonsStackPanel.Children.Add(button);
