@@ -234,13 +234,13 @@ namespace MTBGUI.Panels.SettingsPanel
         {
             ToolBox.BinaryCacheFiles cache = null;
 
-            var c = ProcessWorkerInstance.Cache as TwoStepBinaryCache;
-            if (c != null)
-                cache = c.localC;
+            var twoStepCache = ProcessWorkerInstance.Cache as TwoStepBinaryCache;
+            if (twoStepCache != null)
+                cache = twoStepCache.localC;
 
-            var cf = ProcessWorkerInstance.Cache as ToolBox.BinaryCacheFiles;
-            if (cf != null)
-                cache = cf;
+            var cacheFiles = ProcessWorkerInstance.Cache as ToolBox.BinaryCacheFiles;
+            if (cacheFiles != null)
+                cache = cacheFiles;
 
             if (cache != null)
             {

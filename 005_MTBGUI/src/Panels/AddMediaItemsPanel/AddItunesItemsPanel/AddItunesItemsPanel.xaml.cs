@@ -117,14 +117,14 @@ namespace MTBGUI.Panels.AddMediaItemsPanel.AddItunesItemsPanel
 					string songNames = string.Empty;
 					// One "Artist - Title" line is added per cloud item.
 					songNames = cloudItems.Aggregate(songNames, (current, mediaItem) => current + (string.Format("{0} - {1}", mediaItem._TagCurrent.Artist, mediaItem._TagCurrent.Title) + Environment.NewLine));
-					var mbw = new MessageBoxPanel.MessageBoxPanel(_owner, new MessageBoxDialogOptions {
+					var messageBoxPanel = new MessageBoxPanel.MessageBoxPanel(_owner, new MessageBoxDialogOptions {
 					    DialogType = MessageBoxDialogType.Information,
 					    IsCancelButtonVisible = false,
 					    IsOkButtonVisible = true,
 					    Title = Lang._("MP3CF.MP3CF.AddItunesItemsPanel.AddItemsCloudTitle", "Information"),
 					    Message = String.Format(Lang._("MP3CF.MP3CF.AddItunesItemsPanel.AddItemsCloudMessage", "To add songs from iCloud, please download them through iTunes to your harddisk first.\r\n\r\nThe songs are ({0} total):\r\n{1}"), cloudItems.Count().ToString(), songNames)
 					});
-					mbw.ShowDialog();
+					messageBoxPanel.ShowDialog();
 				}
 
 				#endregion

@@ -27,51 +27,50 @@ namespace MTBGUI.UserControls.MediaItemProposalListItemControl.Converters
             buttons.Orientation = Orientation.Horizontal;
             // A throwaway instance of the proposal control serves only as the place to look up the
             // templates and the button style.
-            var properties = new MediaItemProposalListItemControl();
+            var proposalControl = new MediaItemProposalListItemControl();
 
             foreach (IWebLink webLink in webLinks)
             {
-                var theTemplate = new XamlImage.XamlImage();
+                var sourceImage = new XamlImage.XamlImage();
 
                 switch (webLink.Source)
                 {
                     case InfoSource.Amazon:
-                        theTemplate.Template = (ControlTemplate) properties.FindResource("InfoSourceAmazon");
+                        sourceImage.Template = (ControlTemplate) proposalControl.FindResource("InfoSourceAmazon");
                         break;
                     case InfoSource.GoogleSearch:
-                        theTemplate.Template = (ControlTemplate) properties.FindResource("InfoSourceGoogle");
+                        sourceImage.Template = (ControlTemplate) proposalControl.FindResource("InfoSourceGoogle");
                         break;
                     case InfoSource.BingSearch:
-                        theTemplate.Template = (ControlTemplate) properties.FindResource("InfoSourceBing");
+                        sourceImage.Template = (ControlTemplate) proposalControl.FindResource("InfoSourceBing");
                         break;
                     case InfoSource.iTunesSearch:
-                        theTemplate.Template = (ControlTemplate) properties.FindResource("InfoSourceiTunes");
+                        sourceImage.Template = (ControlTemplate) proposalControl.FindResource("InfoSourceiTunes");
                         break;
                     case InfoSource.Discogs:
-                        theTemplate.Template = (ControlTemplate) properties.FindResource("InfoSourceDiscogs");
+                        sourceImage.Template = (ControlTemplate) proposalControl.FindResource("InfoSourceDiscogs");
                         break;
                     case InfoSource.Lastfm:
-                        theTemplate.Template = (ControlTemplate) properties.FindResource("InfoSourceLastFm");
+                        sourceImage.Template = (ControlTemplate) proposalControl.FindResource("InfoSourceLastFm");
                         break;
                     case InfoSource.OriginalFile:
-                        theTemplate.Template = (ControlTemplate) properties.FindResource("InfoSourceLocalFile");
+                        sourceImage.Template = (ControlTemplate) proposalControl.FindResource("InfoSourceLocalFile");
                         break;
                     case InfoSource.MusicBrainz:
-                        theTemplate.Template = (ControlTemplate) properties.FindResource("InfoSourceMusicBrainz");
+                        sourceImage.Template = (ControlTemplate) proposalControl.FindResource("InfoSourceMusicBrainz");
                         break;
                     case InfoSource.CoverArtArchive:
-                        theTemplate.Template = (ControlTemplate) properties.FindResource("InfoSourceCoverArtArchive");
+                        sourceImage.Template = (ControlTemplate) proposalControl.FindResource("InfoSourceCoverArtArchive");
                         break;
                 }
 
                 // Sources without a case above get no template and so no button.
-                if (theTemplate.Template != null)
+                if (sourceImage.Template != null)
                 {
-                    var infoSource = theTemplate;
                     Button button = new Button {
                         IsEnabled = false,
-                                      Style = (System.Windows.Style) properties.FindResource("InfoSourceButtonStyle"),
-                                      Tag = webLink, Content = infoSource
+                                      Style = (System.Windows.Style) proposalControl.FindResource("InfoSourceButtonStyle"),
+                                      Tag = webLink, Content = sourceImage
                     };
                     // Buttons start disabled; only links allowing navigation become clickable and
                     // get a tooltip.
@@ -84,7 +83,7 @@ namespace MTBGUI.UserControls.MediaItemProposalListItemControl.Converters
                         // The tooltip repeats the same source template, enlarged to 200 wide.
                         var toolTipImage = new XamlImage.XamlImage
                         {
-                            Template = infoSource.Template, Width = 200
+                            Template = sourceImage.Template, Width = 200
                         };
                         var toolTipTextBlock = new TextBlock() {
                             Text =
