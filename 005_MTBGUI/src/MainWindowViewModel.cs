@@ -116,12 +116,12 @@ namespace MTBGUI
                 // InvalidCastException for any value that does not derive from MediaItemBase.
                 if (_currentSelectedMediaItem != null)
                 {
-                    ((MediaItemBase)_currentSelectedMediaItem).ProcessStateChanged -= myMediaFile_ProcessStateChanged;
+                    ((MediaItemBase)_currentSelectedMediaItem).ProcessStateChanged -= CurrentSelectedMediaItem_ProcessStateChanged;
                 }
                 _currentSelectedMediaItem = value;
                 if (_currentSelectedMediaItem != null)
                 {
-                    ((MediaItemBase)_currentSelectedMediaItem).ProcessStateChanged += myMediaFile_ProcessStateChanged;
+                    ((MediaItemBase)_currentSelectedMediaItem).ProcessStateChanged += CurrentSelectedMediaItem_ProcessStateChanged;
                 }
 
                 // The first assignment notifies at once and sets Tag false so the tick stays
@@ -177,7 +177,7 @@ namespace MTBGUI
             }
         }
 
-        private void myMediaFile_ProcessStateChanged(object sender, ProcessStateChangedEventArgs e)
+        private void CurrentSelectedMediaItem_ProcessStateChanged(object sender, ProcessStateChangedEventArgs e)
         {
             switch(e.NewProcessState)
             {
