@@ -16,10 +16,10 @@ namespace ALDATO.Worker
         #region declarations
         public const string sGuid = "{9C6B739B-7F2B-41BA-A501-3370529B1C11}";
         
-        static Dictionary<ScoreItem, double> sp = new Dictionary<ScoreItem, double>();
-        static Dictionary<ReleaseType, double> sq = new Dictionary<ReleaseType, double>();
-        static Dictionary<string, double> sr = new Dictionary<string, double>(StringComparer.OrdinalIgnoreCase);
-        static Dictionary<InfoSource, double> ss = new Dictionary<InfoSource, double>();
+        static Dictionary<ScoreItem, double> scoreItemWeights = new Dictionary<ScoreItem, double>();
+        static Dictionary<ReleaseType, double> releaseTypeWeights = new Dictionary<ReleaseType, double>();
+        static Dictionary<string, double> countryWeights = new Dictionary<string, double>(StringComparer.OrdinalIgnoreCase);
+        static Dictionary<InfoSource, double> infoSourceWeights = new Dictionary<InfoSource, double>();
         #endregion
 
         #region constructors
@@ -30,70 +30,70 @@ namespace ALDATO.Worker
         /// </summary>
         static WrkScorer()
         {
-            sp.Add(ScoreItem.ArtistMatches, 1.0);
-            sp.Add(ScoreItem.Type, 0.8);
-            sp.Add(ScoreItem.Country, 0.4);
-            sp.Add(ScoreItem.Date, 0.3);
-            sp.Add(ScoreItem.CoverExists, 1.2);
-            sp.Add(ScoreItem.CoverSize, 0.8);
-            sp.Add(ScoreItem.OriginalTagMatches, 1.5);
-            sp.Add(ScoreItem.ImageSource, 1.5);
-            sp.Add(ScoreItem.ImageHW, 0.5);
-            sp.Add(ScoreItem.ImageRatioDev, 0.5);
-            // Guards that every ScoreItem has a weight, because ProcessIntern indexes sp directly.
+            scoreItemWeights.Add(ScoreItem.ArtistMatches, 1.0);
+            scoreItemWeights.Add(ScoreItem.Type, 0.8);
+            scoreItemWeights.Add(ScoreItem.Country, 0.4);
+            scoreItemWeights.Add(ScoreItem.Date, 0.3);
+            scoreItemWeights.Add(ScoreItem.CoverExists, 1.2);
+            scoreItemWeights.Add(ScoreItem.CoverSize, 0.8);
+            scoreItemWeights.Add(ScoreItem.OriginalTagMatches, 1.5);
+            scoreItemWeights.Add(ScoreItem.ImageSource, 1.5);
+            scoreItemWeights.Add(ScoreItem.ImageHW, 0.5);
+            scoreItemWeights.Add(ScoreItem.ImageRatioDev, 0.5);
+            // Guards that every ScoreItem has a weight, because ProcessIntern indexes scoreItemWeights directly.
             // A throw here surfaces as a type-initialization failure, and the whole worker class
             // becomes unusable.
-            if (Enum.GetValues(typeof(ScoreItem)).Length != sp.Count)
+            if (Enum.GetValues(typeof(ScoreItem)).Length != scoreItemWeights.Count)
                 throw new Exception("Not all possible values in enum ScoreItem are inserted in constructor of score calculator!");
 
-            sq.Add(ReleaseType.Album, 0.6);
-            sq.Add(ReleaseType.Single, 1.0);
-            sq.Add(ReleaseType.EP, 0.8);
-            sq.Add(ReleaseType.Broadcast, 0.2);
-            sq.Add(ReleaseType.Compilation, 0.2);
-            sq.Add(ReleaseType.Demo, 0.1);
-            sq.Add(ReleaseType.Audiobook, 0.1);
-            sq.Add(ReleaseType.Interview, 0.1);
-            sq.Add(ReleaseType.Remix, 0.5);
-            sq.Add(ReleaseType.Live, 0.5);
-            sq.Add(ReleaseType.Other, 0.1);
-            sq.Add(ReleaseType.Soundtrack, 0.2);
-            sq.Add(ReleaseType.Spokenword, 0.1);
-            sq.Add(ReleaseType.UserMix, 0.2);
+            releaseTypeWeights.Add(ReleaseType.Album, 0.6);
+            releaseTypeWeights.Add(ReleaseType.Single, 1.0);
+            releaseTypeWeights.Add(ReleaseType.EP, 0.8);
+            releaseTypeWeights.Add(ReleaseType.Broadcast, 0.2);
+            releaseTypeWeights.Add(ReleaseType.Compilation, 0.2);
+            releaseTypeWeights.Add(ReleaseType.Demo, 0.1);
+            releaseTypeWeights.Add(ReleaseType.Audiobook, 0.1);
+            releaseTypeWeights.Add(ReleaseType.Interview, 0.1);
+            releaseTypeWeights.Add(ReleaseType.Remix, 0.5);
+            releaseTypeWeights.Add(ReleaseType.Live, 0.5);
+            releaseTypeWeights.Add(ReleaseType.Other, 0.1);
+            releaseTypeWeights.Add(ReleaseType.Soundtrack, 0.2);
+            releaseTypeWeights.Add(ReleaseType.Spokenword, 0.1);
+            releaseTypeWeights.Add(ReleaseType.UserMix, 0.2);
             // Every ReleaseType needs an entry so the Type criterion has a value for each release
             // type.
-            if (Enum.GetValues(typeof(ReleaseType)).Length != sq.Count)
+            if (Enum.GetValues(typeof(ReleaseType)).Length != releaseTypeWeights.Count)
                 throw new Exception("Not all possible values in enum ReleaseType are inserted in constructor of score calculator!");
 
             // Country weights are keyed by country code, matched in any case ("DE" finds "de"). The
             // criterion built from this table gives 0.5 to codes that are not listed.
-            sr.Add("de", 1.0);
-            sr.Add("at", 0.6);
-            sr.Add("ch", 0.6);
-            sr.Add("gb", 0.3);
-            sr.Add("us", 0.1);
-            sr.Add("XW", 0.5);
+            countryWeights.Add("de", 1.0);
+            countryWeights.Add("at", 0.6);
+            countryWeights.Add("ch", 0.6);
+            countryWeights.Add("gb", 0.3);
+            countryWeights.Add("us", 0.1);
+            countryWeights.Add("XW", 0.5);
 
             // OriginalFile carries 0.0 here. File images are also forced to zero after scoring.
-            ss.Add(InfoSource.CoverArtArchive, 0.2);
-            ss.Add(InfoSource.OriginalFile, 0.0);
-            ss.Add(InfoSource.Discogs, 0.9);
-            ss.Add(InfoSource.MusicBrainz, 0.8);
-            ss.Add(InfoSource.Lastfm, 0.8);
-            ss.Add(InfoSource.Ixrolia, 0.9);
-            ss.Add(InfoSource.iTunesSearch, 0.7);
-            ss.Add(InfoSource.Spotify, 0.4);
-            ss.Add(InfoSource.Bandcamp, 0.3);
-            ss.Add(InfoSource.Deezer, 0.8);
-            ss.Add(InfoSource.Web, 0.9);
-            ss.Add(InfoSource.Unknown, 0.0);
-            ss.Add(InfoSource.AcoustID, 0.0);
-            ss.Add(InfoSource.Amazon, 0.9);
-            ss.Add(InfoSource.GoogleSearch, 0.9);
-            ss.Add(InfoSource.BingSearch, 0.9);
-            ss.Add(InfoSource.UserData, 0.0);
+            infoSourceWeights.Add(InfoSource.CoverArtArchive, 0.2);
+            infoSourceWeights.Add(InfoSource.OriginalFile, 0.0);
+            infoSourceWeights.Add(InfoSource.Discogs, 0.9);
+            infoSourceWeights.Add(InfoSource.MusicBrainz, 0.8);
+            infoSourceWeights.Add(InfoSource.Lastfm, 0.8);
+            infoSourceWeights.Add(InfoSource.Ixrolia, 0.9);
+            infoSourceWeights.Add(InfoSource.iTunesSearch, 0.7);
+            infoSourceWeights.Add(InfoSource.Spotify, 0.4);
+            infoSourceWeights.Add(InfoSource.Bandcamp, 0.3);
+            infoSourceWeights.Add(InfoSource.Deezer, 0.8);
+            infoSourceWeights.Add(InfoSource.Web, 0.9);
+            infoSourceWeights.Add(InfoSource.Unknown, 0.0);
+            infoSourceWeights.Add(InfoSource.AcoustID, 0.0);
+            infoSourceWeights.Add(InfoSource.Amazon, 0.9);
+            infoSourceWeights.Add(InfoSource.GoogleSearch, 0.9);
+            infoSourceWeights.Add(InfoSource.BingSearch, 0.9);
+            infoSourceWeights.Add(InfoSource.UserData, 0.0);
             // Same completeness check as above, for InfoSource.
-            if (Enum.GetValues(typeof(InfoSource)).Length != ss.Count)
+            if (Enum.GetValues(typeof(InfoSource)).Length != infoSourceWeights.Count)
                 throw new Exception("Not all possible values in enum InfoSource are inserted in constructor of score calculator!");
 
             // Must stay after the default inserts. Reading only replaces keys that already exist
@@ -130,21 +130,21 @@ namespace ALDATO.Worker
 
             Scorer<IScore> sc = new Scorer<IScore>();
             // A missing artist-match flag scores 0.5, halfway between a match and no match.
-            sc.AddCriterion(new BooleanCriterion("ArtistMatches", sp[ScoreItem.ArtistMatches])
+            sc.AddCriterion(new BooleanCriterion("ArtistMatches", scoreItemWeights[ScoreItem.ArtistMatches])
                 {
                     ScoreForNullValue = 0.5,
                     HandleItem = delegate(object o) { return o is IScoreRelease; },
                     GetCritValue = delegate(object o) { return ((IScoreRelease)o).IsArtistSame; }
                 });
 
-            sc.AddCriterion(new ItemCriterion<ReleaseType>("Type", sp[ScoreItem.Type], sq)
+            sc.AddCriterion(new ItemCriterion<ReleaseType>("Type", scoreItemWeights[ScoreItem.Type], releaseTypeWeights)
                 {
                     ScoreForNullValue = 0.5,
                     HandleItem = delegate(object o) { return o is IScoreRelease; },
                     GetCritValue = delegate(object o) { return ((IScoreRelease)o).Type; }
                 });
 
-            sc.AddCriterion(new ItemCriterion<string>("Country", sp[ScoreItem.Country], sr)
+            sc.AddCriterion(new ItemCriterion<string>("Country", scoreItemWeights[ScoreItem.Country], countryWeights)
                 {
                     ScoreForNullValue = 0.5,
                     ScoreForItemNotFound = 0.5,
@@ -153,7 +153,7 @@ namespace ALDATO.Worker
                 });
 
             // An unknown date scores 0.75, slightly better than neutral.
-            sc.AddCriterion(new DateCriterion("Date", sp[ScoreItem.Date], true)
+            sc.AddCriterion(new DateCriterion("Date", scoreItemWeights[ScoreItem.Date], true)
             {
                 ScoreForNullValue = 0.75,
                 Ascending = false,
@@ -163,7 +163,7 @@ namespace ALDATO.Worker
 
             // A missing tag-match value scores 1.0, so releases without original tags are not
             // penalized. Values are bounded to the 0.0 to 1.0 range.
-            sc.AddCriterion(new NumericCriterion("OriginalTagMatches", sp[ScoreItem.OriginalTagMatches], true)
+            sc.AddCriterion(new NumericCriterion("OriginalTagMatches", scoreItemWeights[ScoreItem.OriginalTagMatches], true)
                 {
                     ScoreForNullValue = 1.0,
                     Min = 0.0,
@@ -174,7 +174,7 @@ namespace ALDATO.Worker
 
             // No null default is set. Existence is derived from ImageSize, so the value is always
             // true or false.
-            sc.AddCriterion(new BooleanCriterion("CoverExists", sp[ScoreItem.CoverExists])
+            sc.AddCriterion(new BooleanCriterion("CoverExists", scoreItemWeights[ScoreItem.CoverExists])
             {
                 HandleItem = delegate(object o) { return o is IScoreResult; },
                 GetCritValue = delegate(object o) { return ((IScoreResult)o).ImageSize != null; }
@@ -182,21 +182,21 @@ namespace ALDATO.Worker
 
             // A result without a size scores 0 on this criterion, in addition to failing
             // CoverExists.
-            sc.AddCriterion(new NumericCriterion("CoverSize in kByte", sp[ScoreItem.CoverSize] , true)
+            sc.AddCriterion(new NumericCriterion("CoverSize in kByte", scoreItemWeights[ScoreItem.CoverSize] , true)
                 {
                     HandleItem = delegate(object o) { return o is IScoreResult; },
                     GetCritValue = delegate(object o) { return (((IScoreResult)o).ImageSize == null ? null : (object)(((IScoreResult)o).ImageSize.Value)); },
                     ScoreForNullValue = 0.0
                 });
 
-            sc.AddCriterion(new ItemCriterion<InfoSource>("ImageSource", sp[ScoreItem.ImageSource], ss)
+            sc.AddCriterion(new ItemCriterion<InfoSource>("ImageSource", scoreItemWeights[ScoreItem.ImageSource], infoSourceWeights)
                 {
                     HandleItem = delegate(object o) { return o is IScoreResult; },
                     GetCritValue = delegate(object o) { return (((IScoreResult)o).ImageSource == null ? null : (object)((((IScoreResult)o).ImageSource as InfoSource?))); },
                     ScoreForNullValue = 0.0
                 });
 
-            sc.AddCriterion(new NumericCriterion("ImageHW", sp[ScoreItem.ImageHW], true)
+            sc.AddCriterion(new NumericCriterion("ImageHW", scoreItemWeights[ScoreItem.ImageHW], true)
                 {
                     HandleItem = delegate(object o) { return o is IScoreResult; },
                     GetCritValue = delegate(object o) { return (((IScoreResult)o).ImageHW == null ? null : (object)(((IScoreResult)o).ImageHW)); },
@@ -205,7 +205,7 @@ namespace ALDATO.Worker
 
             // Unlike the other numeric criteria, this one is built with false as its third
             // argument. Its bounds are 0.0 to 0.2.
-            sc.AddCriterion(new NumericCriterion("ImageRatioDev", sp[ScoreItem.ImageRatioDev], false)
+            sc.AddCriterion(new NumericCriterion("ImageRatioDev", scoreItemWeights[ScoreItem.ImageRatioDev], false)
             {
                 HandleItem = delegate(object o) { return o is IScoreResult; },
                 Min = 0.0,
@@ -260,9 +260,9 @@ namespace ALDATO.Worker
             XDocument doc = new XDocument(dec, new object[] { 
                 new XElement("ScorerSettings", 
                     new XComment("settings of the score calculator"),
-                    new XElement("ScoreItems", new XComment("add a line for each score item"), sp.Select(e => new XElement("ScoreItem", new XAttribute("name", e.Key.ToString()), new XAttribute("value", e.Value)))), 
-                    new XElement("ReleaseTypes", new XComment("add a line for each value in enum CListKind"), sq.Select(e => new XElement("ReleaseType", new XAttribute("name", e.Key.ToString()), new XAttribute("value", e.Value)))), 
-                    new XElement("InfoSources", new XComment("add a line for each value in enum InfoSource"), ss.Select(e => new XElement("InfoSource", new XAttribute("name", e.Key.ToString()), new XAttribute("value", e.Value)))))
+                    new XElement("ScoreItems", new XComment("add a line for each score item"), scoreItemWeights.Select(e => new XElement("ScoreItem", new XAttribute("name", e.Key.ToString()), new XAttribute("value", e.Value)))), 
+                    new XElement("ReleaseTypes", new XComment("add a line for each value in enum CListKind"), releaseTypeWeights.Select(e => new XElement("ReleaseType", new XAttribute("name", e.Key.ToString()), new XAttribute("value", e.Value)))), 
+                    new XElement("InfoSources", new XComment("add a line for each value in enum InfoSource"), infoSourceWeights.Select(e => new XElement("InfoSource", new XAttribute("name", e.Key.ToString()), new XAttribute("value", e.Value)))))
             });
 
             // Saving a template does not change the tables currently in use.
@@ -293,7 +293,7 @@ namespace ALDATO.Worker
                         double value = (double)xem.Attribute("value");
                         ScoreItem repKey;
                         if (Enum.TryParse(key, true, out repKey))
-                            sp[repKey] = value;
+                            scoreItemWeights[repKey] = value;
                     }
                     foreach (XElement xem in xelem.Element("ReleaseTypes").Descendants("ReleaseType"))
                     {
@@ -301,7 +301,7 @@ namespace ALDATO.Worker
                         double value = (double)xem.Attribute("value");
                         ReleaseType repKey;
                         if (Enum.TryParse(key, true, out repKey))
-                            sq[repKey] = value;
+                            releaseTypeWeights[repKey] = value;
                     }
                     foreach (XElement xem in xelem.Element("InfoSources").Descendants("InfoSource"))
                     {
@@ -309,7 +309,7 @@ namespace ALDATO.Worker
                         double value = (double)xem.Attribute("value");
                         InfoSource repKey;
                         if (Enum.TryParse(key, true, out repKey))
-                            ss[repKey] = value;
+                            infoSourceWeights[repKey] = value;
                     }
                 }
                 catch (Exception ex)
