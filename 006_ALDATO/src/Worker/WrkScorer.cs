@@ -192,7 +192,7 @@ namespace ALDATO.Worker
             sc.AddCriterion(new ItemCriterion<InfoSource>("ImageSource", scoreItemWeights[ScoreItem.ImageSource], infoSourceWeights)
                 {
                     HandleItem = delegate(object o) { return o is IScoreResult; },
-                    GetCritValue = delegate(object o) { return (((IScoreResult)o).ImageSource == null ? null : (object)((((IScoreResult)o).ImageSource as InfoSource?))); },
+                    GetCritValue = delegate(object o) { return (((IScoreResult)o).ImageSource == null ? null : (object)(((IScoreResult)o).ImageSource)); },
                     ScoreForNullValue = 0.0
                 });
 
@@ -221,7 +221,7 @@ namespace ALDATO.Worker
             //
             // special -> set to 0, when image-source is tagdata
             //
-            scores.OfType<IScoreResult>().Where(e => (e.ImageSource as InfoSource?) == InfoSource.OriginalFile && e.ImageSource != null).ForEach(e => e.ScoreValue = 0.0);
+            scores.OfType<IScoreResult>().Where(e => e.ImageSource == InfoSource.OriginalFile && e.ImageSource != null).ForEach(e => e.ScoreValue = 0.0);
 
             // Only album items get this factor, applied after the zeroing step. For example, a
             // Deezer image scoring 0.8 drops to 0.56.
