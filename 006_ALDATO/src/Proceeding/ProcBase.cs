@@ -30,69 +30,69 @@ namespace ALDATO.Proceeding
 
       // Tag proposals not attached to a picture stay in this list and become picture-less results
       // below.
-      List<ITagProposal> al = new List<ITagProposal>(mediaItem.GetDataIntfs<ITagProposal>());
+      List<ITagProposal> tagProposals = new List<ITagProposal>(mediaItem.GetDataIntfs<ITagProposal>());
 
-      foreach (IPictureProposal tsi in pics)
+      foreach (IPictureProposal pictureProposal in pics)
       {
-        IResult ri = new Result();
+        IResult result = new Result();
 
-        ri.AddDataIntf(tsi);
+        result.AddDataIntf(pictureProposal);
 
         // Passing true for a picture's tag proposal is expected to give a non-null value, which
         // the next lines use without a check.
-        ITagProposal ti = tsi.GetDataIntf<ITagProposal>(true);
+        ITagProposal tagProposal = pictureProposal.GetDataIntf<ITagProposal>(true);
 
-        ri.AddDataIntf(ti);
+        result.AddDataIntf(tagProposal);
 
-        ScoreResult sr = ScoreResult.FromScoreRelease(ti.GetDataIntf<IScoreRelease>(false));
+        ScoreResult scoreResult = ScoreResult.FromScoreRelease(tagProposal.GetDataIntf<IScoreRelease>(false));
 
         // patch image data infos
-        if (tsi.PictureData != null)
+        if (pictureProposal.PictureData != null)
         {
-          sr.ImageSize = tsi.PictureData.Length;
-          sr.ImageSource = tsi.Source;
+          scoreResult.ImageSize = pictureProposal.PictureData.Length;
+          scoreResult.ImageSource = pictureProposal.Source;
 
           Int32 iWidth;
           Int32 iHeight;
           Int32 iColorDepth;
           Int32 iColorChannels;
-          if (tsi.PictureData.GetJpegHeaderInfo(out iWidth, out iHeight, out iColorDepth, out iColorChannels))
+          if (pictureProposal.PictureData.GetJpegHeaderInfo(out iWidth, out iHeight, out iColorDepth, out iColorChannels))
           {
             // Size is the mean of the two sides, e.g. 600x400 gives 500 and a ratio of 1.5; height
             // 0 would make the ratio infinite.
-            sr.ImageHW = (iWidth + iHeight) / 2;
-            sr.ImageRatio = ((double)iWidth) / iHeight;
+            scoreResult.ImageHW = (iWidth + iHeight) / 2;
+            scoreResult.ImageRatio = ((double)iWidth) / iHeight;
           }
         }
 
-        ri.AddDataIntf(sr);
+        result.AddDataIntf(scoreResult);
 
         ++iCount;
 
         // Drops the picture's own proposal so it is not ranked again as a picture-less result.
-        al.Remove(ti);
+        tagProposals.Remove(tagProposal);
 
-        mediaItem.AddDataIntf(ri);
-        mediaItem.AddDataIntf(sr);
+        mediaItem.AddDataIntf(result);
+        mediaItem.AddDataIntf(scoreResult);
       }
 
-      foreach (ITagProposal tj in al)
+      foreach (ITagProposal tagProposal in tagProposals)
       {
         // but not more than TakeCovers spec'ed in job
         if (iCount >= job.Options.TakeCovers)
           break;
 
-        IResult ri = new Result();
+        IResult result = new Result();
 
-        ri.AddDataIntf(tj);
-        ScoreResult sr = ScoreResult.FromScoreRelease(
-            tj.GetDataIntf<IScoreRelease>(false));
-        sr.ImageSize = null;
-        sr.ImageSource = null;
-        ri.AddDataIntf(sr);
+        result.AddDataIntf(tagProposal);
+        ScoreResult scoreResult = ScoreResult.FromScoreRelease(
+            tagProposal.GetDataIntf<IScoreRelease>(false));
+        scoreResult.ImageSize = null;
+        scoreResult.ImageSource = null;
+        result.AddDataIntf(scoreResult);
 
-        mediaItem.AddDataIntf(ri);
-        mediaItem.AddDataIntf(sr);
+        mediaItem.AddDataIntf(result);
+        mediaItem.AddDataIntf(scoreResult);
 
         ++iCount;
       }
