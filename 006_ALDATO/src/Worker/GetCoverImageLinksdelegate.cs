@@ -7,5 +7,5 @@ namespace ALDATO.Worker
     /// <summary>
     /// Returns candidate images for a query; the cache and job come from the calling worker.
     /// </summary>
-    public delegate IEnumerable<WebImageInfo> GetCoverImageLinksdelegate(string query, IBinaryCache Cache, IJob job);
+    public delegate IEnumerable<WebImageInfo> GetCoverImageLinksDelegate(string query, IBinaryCache cache, IJob job);
 }

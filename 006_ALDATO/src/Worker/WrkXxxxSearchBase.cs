@@ -17,9 +17,9 @@ namespace ALDATO.Worker
     /// Base for workers that search image sources for cover art; subclasses supply the link lookup
     /// and may widen the query.
     /// </summary>
-    public abstract class WrkXxxxSearchBase : WrkBase
+    public abstract class WrkCoverSearchBase : WrkBase
     {
-        public WrkXxxxSearchBase(IProcessWorker processWorker)
+        public WrkCoverSearchBase(IProcessWorker processWorker)
             : base(processWorker)
         {
         }
@@ -91,7 +91,7 @@ namespace ALDATO.Worker
         /// </summary>
         protected void ProcessSpecial<T>(IJob job, IMediaItem mediaItem, int countTagproposals, int countWebImageInfs,
                                          bool checkLinks, InfoSource infoSource,
-                                         GetCoverImageLinksdelegate getCoverImageLinks,
+                                         GetCoverImageLinksDelegate getCoverImageLinks,
                                          Action<WebImageInfo, IBinaryCache> postProcessWebImageInfo = null)
             where T : class
         {
