@@ -246,9 +246,9 @@ namespace ALDATO.EcoSystem
                 mediaItem.State = ProcessState.DoneAndProposalsFound;
 
                 // Take the set track information from the best result
-                var albumName = (string) null;
-                uint? albumNum = null;
-                var artist = (string)null;
+                string title = null;
+                uint? trackNum = null;
+                string artist = null;
                 // Title, track number and artist of each track come from its own highest-scored
                 // result; they stay null when it has none.
                 var bestResult = mediaItem.GetDataIntfs<IResult>().OrderByDescending(r => r._ScoreResult.ScoreValue).FirstOrDefault();
@@ -256,8 +256,8 @@ namespace ALDATO.EcoSystem
                 {
                     // Collect the original information to see, wether music binder or lastfm
                     // have found the correct track numbers and naming
-                    albumName = bestResult._TagProposal.Title;
-                    albumNum = bestResult._TagProposal.TrackNum;
+                    title = bestResult._TagProposal.Title;
+                    trackNum = bestResult._TagProposal.TrackNum;
                     artist = bestResult._TagProposal.Artist;
                 }
 
@@ -266,8 +266,8 @@ namespace ALDATO.EcoSystem
                     var newResult = new Result();
 
                     var tagProp = TagProposal.Copy(result._TagProposal, false);
-                    tagProp.Title = albumName;
-                    tagProp.TrackNum = albumNum;
+                    tagProp.Title = title;
+                    tagProp.TrackNum = trackNum;
                     // The common album artist wins; the track's own artist is used only when no
                     // common artist was found.
                     tagProp.Artist = Artist ?? artist;
