@@ -17,22 +17,22 @@ namespace ALDATO.EcoSystem
         {
             get
             {
-                var fileNameFound = new List<string>();
+                var albumNamesFound = new List<string>();
                 foreach (IMediaItem mediaItem in mediaItemsFile)
                 {
                     if (string.IsNullOrEmpty(AlbumName(mediaItem)))
                     {
                         continue;
                     }
-                    string fileName = AlbumName(mediaItem);
+                    string albumName = AlbumName(mediaItem);
                     // A list lookup makes this quadratic in the number of items; the first item
                     // for a name wins.
-                    if (fileNameFound.Contains(fileName))
+                    if (albumNamesFound.Contains(albumName))
                     {
                         continue;
                     }
-                    fileNameFound.Add(fileName);
-                    yield return NewAlbumItem(fileName, mediaItemsFile.Where(e => AlbumName(e) == fileName));
+                    albumNamesFound.Add(albumName);
+                    yield return NewAlbumItem(albumName, mediaItemsFile.Where(e => AlbumName(e) == albumName));
                 }
             }
         }
