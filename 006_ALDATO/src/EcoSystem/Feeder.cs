@@ -49,7 +49,7 @@ namespace ALDATO.EcoSystem
   public class StorageObjects
   {
     static StorageObjects instance = null;
-    string sValue;
+    string connectionString;
     CloudStorageAccount storageAccount;
 
     StorageObjects()
@@ -59,7 +59,7 @@ namespace ALDATO.EcoSystem
 
     public StorageObjects(string storageAccountConnectionString):this()
     {
-      sValue = storageAccountConnectionString;
+      connectionString = storageAccountConnectionString;
     }
 
     /// <summary>
@@ -83,7 +83,7 @@ namespace ALDATO.EcoSystem
       {
         if (storageAccount == null)
         {
-          if (string.IsNullOrEmpty(sValue))
+          if (string.IsNullOrEmpty(connectionString))
             throw new Exception("No connection string for azure storage account defined");
 
           // Parsed once and cached; the setter below clears the cache when the string changes.
@@ -103,25 +103,25 @@ namespace ALDATO.EcoSystem
     {
       get
       {
-        return sValue;
+        return connectionString;
       }
       set
       {
         // A changed connection string drops the cached account so the next read parses the new
         // one; setting the same string keeps it.
-        if (!string.Equals(this.sValue, value))
+        if (!string.Equals(this.connectionString, value))
           setStorageAccount(null);
 
-        this.sValue = value;
+        this.connectionString = value;
       }
     }
 
     CloudQueue getQueue(string type, bool createIfNotExists)
     {
-      CloudQueueClient blobClient = StorageAccount.CreateCloudQueueClient();
+      CloudQueueClient queueClient = StorageAccount.CreateCloudQueueClient();
       // Queue names go through BuildContainerName, while table names below are passed through
       // unchanged.
-      CloudQueue result = blobClient.GetQueueReference(AzureToolbox.BuildContainerName(type));
+      CloudQueue result = queueClient.GetQueueReference(AzureToolbox.BuildContainerName(type));
 
       if (createIfNotExists)
         result.CreateIfNotExists();
@@ -131,8 +131,8 @@ namespace ALDATO.EcoSystem
 
     Microsoft.WindowsAzure.Storage.Table.CloudTable getTable(string tableName, bool createIfNotExists)
     {
-      Microsoft.WindowsAzure.Storage.Table.CloudTableClient blobClient = StorageAccount.CreateCloudTableClient();
-      Microsoft.WindowsAzure.Storage.Table.CloudTable result = blobClient.GetTableReference(tableName);
+      Microsoft.WindowsAzure.Storage.Table.CloudTableClient tableClient = StorageAccount.CreateCloudTableClient();
+      Microsoft.WindowsAzure.Storage.Table.CloudTable result = tableClient.GetTableReference(tableName);
 
       if (createIfNotExists)
         result.CreateIfNotExists();
