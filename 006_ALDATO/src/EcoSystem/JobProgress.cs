@@ -19,28 +19,28 @@ namespace ALDATO.EcoSystem
             {
                 // Lock-free subscribe: if another thread swapped the delegate between the read and
                 // the exchange, the loop retries with the newer list so no handler is lost.
-                PropertyChangedEventHandler propertyChangedEventHandler = this.propertyChanged;
-                PropertyChangedEventHandler propertyChangedEventHandler2;
+                PropertyChangedEventHandler current = this.propertyChanged;
+                PropertyChangedEventHandler previous;
                 do
                 {
-                    propertyChangedEventHandler2 = propertyChangedEventHandler;
-                    PropertyChangedEventHandler value2 = (PropertyChangedEventHandler)Delegate.Combine(propertyChangedEventHandler2, value);
-                    propertyChangedEventHandler = Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, value2, propertyChangedEventHandler2);
+                    previous = current;
+                    PropertyChangedEventHandler updated = (PropertyChangedEventHandler)Delegate.Combine(previous, value);
+                    current = Interlocked.CompareExchange(ref this.propertyChanged, updated, previous);
                 }
-                while (propertyChangedEventHandler != propertyChangedEventHandler2);
+                while (current != previous);
             }
             remove
             {
                 // Same retry loop as add, so concurrent removals never undo each other.
-                PropertyChangedEventHandler propertyChangedEventHandler = this.propertyChanged;
-                PropertyChangedEventHandler propertyChangedEventHandler2;
+                PropertyChangedEventHandler current = this.propertyChanged;
+                PropertyChangedEventHandler previous;
                 do
                 {
-                    propertyChangedEventHandler2 = propertyChangedEventHandler;
-                    PropertyChangedEventHandler value2 = (PropertyChangedEventHandler)Delegate.Remove(propertyChangedEventHandler2, value);
-                    propertyChangedEventHandler = Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, value2, propertyChangedEventHandler2);
+                    previous = current;
+                    PropertyChangedEventHandler updated = (PropertyChangedEventHandler)Delegate.Remove(previous, value);
+                    current = Interlocked.CompareExchange(ref this.propertyChanged, updated, previous);
                 }
-                while (propertyChangedEventHandler != propertyChangedEventHandler2);
+                while (current != previous);
             }
         }
 
