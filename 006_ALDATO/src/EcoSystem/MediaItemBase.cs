@@ -353,8 +353,8 @@ namespace ALDATO.EcoSystem
                 List<ALDATO.Data.IDataIntfBase> list = new List<ALDATO.Data.IDataIntfBase>();
                 // Either entry may be null when the file has no original tag or picture; both are
                 // serialized in this order.
-                list.Add((ALDATO.Data.IDataIntfBase)_TagOriginal);
-                list.Add((ALDATO.Data.IDataIntfBase)_PictureOriginal);
+                list.Add(_TagOriginal);
+                list.Add(_PictureOriginal);
 
                 ALDATO.Data.SerializationContext.SerializeObjects(list, memoryStream, null, null, true);
                 // HasOriginalData becomes true only when the backup was written.

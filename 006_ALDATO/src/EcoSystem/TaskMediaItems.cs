@@ -16,7 +16,7 @@ namespace ALDATO.EcoSystem
         }
         protected override void DisposeManagedResources()
         {
-            ((IDisposable)JobProgress).Dispose();
+            JobProgress.Dispose();
             myTokenSource.Dispose();
         }
 
