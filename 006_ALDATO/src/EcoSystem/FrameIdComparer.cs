@@ -10,10 +10,10 @@ namespace ALDATO.EcoSystem
     class FrameIdComparer : IComparer<Frame>
     {
         public FrameIdComparer() { }
-        public int Compare(Frame e, Frame s)
+        public int Compare(Frame x, Frame y)
         {
             // false sorts before true, so a "PRIV" frame compares greater than a non-"PRIV" one.
-            return Comparer<bool>.Default.Compare(e.FrameId == "PRIV", s.FrameId == "PRIV");
+            return Comparer<bool>.Default.Compare(x.FrameId == "PRIV", y.FrameId == "PRIV");
         }
     }
 }
