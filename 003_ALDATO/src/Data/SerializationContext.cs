@@ -135,8 +135,8 @@ namespace ALDATO.Data
             // parameterless constructor.
             Func<IDataIntfBase> dataNext = delegate()
             {
-                var typeTemp = context.Reader.Read<int>();
-                var type = typesDict[typeTemp];
+                var typeIndex = context.Reader.Read<int>();
+                var type = typesDict[typeIndex];
                 if (!typeof(IDataIntfBase).IsAssignableFrom(type))
                     throw new InvalidCastException("type is not a data interface: " + type.FullName);
                 // Instances exist before any data is read, so Deserialize can refer to collected
