@@ -186,8 +186,7 @@ namespace ALDATO.Worker
           .Where(TableQuery.GenerateFilterCondition("medium", QueryComparisons.Equal, medium))
           .Select(columns);
 
-      var data = tableGetter().ExecuteQuery(query).Select(e => e.WrappedObject);
-      return data;
+      return tableGetter().ExecuteQuery(query).Select(e => e.WrappedObject);
     }
 
     private IEnumerable<WrkMBReleaseUrlInfo> LoadFromTable(IEnumerable<IUID> uids, IJob job, IProcessWorker processWorker)
