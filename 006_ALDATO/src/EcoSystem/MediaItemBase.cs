@@ -227,7 +227,7 @@ namespace ALDATO.EcoSystem
                 keepList.AddRange(GetDataIntfs(e =>
                     (e is ITagProposal && ((ITagProposal)e).Source == InfoSource.OriginalFile)
                     || (e is IPictureProposal && ((IPictureProposal)e).Source == InfoSource.OriginalFile)
-                    || e == (object)this));
+                    || e == this));
 
             }
             ClearDataIntfs(keepList);

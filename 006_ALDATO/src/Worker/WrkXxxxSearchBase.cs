@@ -101,9 +101,9 @@ namespace ALDATO.Worker
 
             // For albums the album name stands in for the title, and the artist may be empty;
             // entries without a title are dropped.
-            ITagProposal[] tagProposals = ((IDataIntfBase)mediaItem).GetDataIntfs<ITagProposal>().ToArray();
+            ITagProposal[] tagProposals = mediaItem.GetDataIntfs<ITagProposal>().ToArray();
             IEnumerable<TagInfo> tagInfos = tagProposals
-                    .OrderByDescending(tp => ((IScore)tp._ScoreRelease).ScoreValue)
+                    .OrderByDescending(tp => tp._ScoreRelease.ScoreValue)
                     .Select(tp => new TagInfo
                         {
                             Artist = tp.Artist,
@@ -202,7 +202,7 @@ namespace ALDATO.Worker
                                     // Tying the tag proposal to the picture keeps which artist and
                                     // title found it.
                                     pictureProposal.AddDataIntf(tagInfo.TagProp);
-                                    ((IDataIntfBase)mediaItem).AddDataIntf(pictureProposal);
+                                    mediaItem.AddDataIntf(pictureProposal);
 
                                     Log<T>.LogInfo("{0}: cover {1}x{2} ({3} KB) found", mediaItem.DebugDisplayName,
                                                    webImageInfo.Width, webImageInfo.Height, imageData.Length / 1024);
