@@ -48,18 +48,18 @@ namespace ALDATO.Worker
         /// </summary>
         protected static IDictionary<string, string> DecodeParams(string s)
         {
-            Dictionary<string, string> dbRes = new Dictionary<string, string>();
+            Dictionary<string, string> result = new Dictionary<string, string>();
             // Empty pieces from "&&" or a trailing "&" are dropped.
-            string[] commaParts = s.Split(new[] { "&" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] pairs = s.Split(new[] { "&" }, StringSplitOptions.RemoveEmptyEntries);
             foreach (
-                    string commaPart in commaParts)
+                    string pair in pairs)
             {
-                string[] subParts = commaPart.Split('=');
+                string[] subParts = pair.Split('=');
                 // A repeated key keeps its last value, and a piece without "=" gets an empty value;
                 // text after a second "=" is lost.
-                dbRes[RestClient.DecodeItem(subParts[0])] = subParts.Length > 1 ? RestClient.DecodeItem(subParts[1]) : string.Empty;
+                result[RestClient.DecodeItem(subParts[0])] = subParts.Length > 1 ? RestClient.DecodeItem(subParts[1]) : string.Empty;
             }
-            return dbRes;
+            return result;
         }
 
         /// <summary>
