@@ -91,8 +91,8 @@ namespace ALDATO.EcoSystem
                 try
                 {
                     var proc = ProcessWorker.Instance(true);
-                    var blob = proc.SO.Blob_Maintenance(false);
-                    var serverStatusBlob = blob.GetBlobReferenceFromServer("ServerStatus.xml");
+                    var container = proc.SO.Blob_Maintenance(false);
+                    var serverStatusBlob = container.GetBlobReferenceFromServer("ServerStatus.xml");
                     config = serverStatusBlob.DownloadByteArray().FromXml<ServerStatusConfig>();
                     return config;
                 }
