@@ -40,7 +40,7 @@ namespace ALDATO.Worker
             scoreItemWeights.Add(ScoreItem.ImageSource, 1.5);
             scoreItemWeights.Add(ScoreItem.ImageHW, 0.5);
             scoreItemWeights.Add(ScoreItem.ImageRatioDev, 0.5);
-            // Guards that every ScoreItem has a weight, because ProcessIntern indexes scoreItemWeights directly.
+            // Guards that every ScoreItem has a weight, because ProcessIntern indexes this table directly.
             // A throw here surfaces as a type-initialization failure, and the whole worker class
             // becomes unusable.
             if (Enum.GetValues(typeof(ScoreItem)).Length != scoreItemWeights.Count)
